@@ -7,6 +7,7 @@ using FishNet.Managing.Scened;
 using FishNet.Transporting;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnitySceneManager = UnityEngine.SceneManagement.SceneManager;
 
 /// <summary>
 /// Authoritative persistent world: single FishNet GLOBAL "Hub" (no Menu scene for networked games).
@@ -189,9 +190,9 @@ public class ArenaNetworkScenes : MonoBehaviour
 
         // The local scene switch happens first so the player sees the hub even when offline or
         // before the server answers.
-        if (SceneManager.GetActiveScene().name != "Hub")
+        if (UnitySceneManager.GetActiveScene().name != "Hub")
         {
-            SceneManager.LoadScene("Hub", LoadSceneMode.Single);
+            UnitySceneManager.LoadScene("Hub", LoadSceneMode.Single);
         }
 
         if (InstanceFinder.IsServerStarted)
@@ -275,7 +276,7 @@ public class ArenaNetworkScenes : MonoBehaviour
 
     private static bool IsHubLoadedLocally()
     {
-        Scene hub = SceneManager.GetSceneByName("Hub");
+        Scene hub = UnitySceneManager.GetSceneByName("Hub");
         return hub.IsValid() && hub.isLoaded;
     }
 

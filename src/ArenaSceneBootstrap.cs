@@ -57,7 +57,7 @@ public class ArenaSceneBootstrap : MonoBehaviour
         if (builder != null)
             builder.EnsureReady();
 
-        PlayerFactory.Create(new Vector3(0f, 0f, -10f), session.SelectedClass, spectator: true);
+        PlayerFactory.Create(new Vector3(0f, 0f, -10f), session.SelectedClass, arenaMode: true);
     }
 
     static void EnsureCamera()

@@ -392,7 +392,7 @@ public class AutoAttack : MonoBehaviour
         var weaponVisual = GetComponent<WeaponVisual>();
         if (rangedWand)
         {
-            if (weaponVisual != null) weaponVisual.PlaySwing(wand: true);
+            if (weaponVisual != null) weaponVisual.PlaySwing(ranged: true);
             if (!IsUnitCasting())
             {
                 var anim = GetComponent<UnitAnimDriver>();

@@ -761,7 +761,7 @@ public class DpsCombat : MonoBehaviour
             shard.transform.rotation = Quaternion.Euler(0f, angle * Mathf.Rad2Deg, 15f);
             var r = shard.GetComponent<Renderer>();
             if (r != null)
-                r.material = ArtLibrary.LitMaterial(new Color(0.55f, 0.9f, 1f, 1f), emission: 0.2f);
+                r.material = ArtLibrary.LitMaterial(new Color(0.55f, 0.9f, 1f, 1f), smoothness: 0.2f);
             // The collider is removed so the shards cannot block movement or projectiles during
             // their 0.65s life.
             Destroy(shard.GetComponent<Collider>());
@@ -843,7 +843,7 @@ public class DpsCombat : MonoBehaviour
         go.transform.localScale = Vector3.one * projectileScale;
         var r = go.GetComponent<Renderer>();
         if (r != null)
-            r.material = ArtLibrary.LitMaterial(color, emission: 0.2f);
+            r.material = ArtLibrary.LitMaterial(color, smoothness: 0.2f);
         // The collider is removed because hits are resolved by SpellProjectile with hitRadius, not
         // by physics.
         Destroy(go.GetComponent<Collider>());

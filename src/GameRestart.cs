@@ -115,7 +115,7 @@ public class GameRestart : MonoBehaviour
         GameSession session = GameSession.Ensure();
         if (loadout != null)
         {
-            loadout.Apply(session.SelectedClass, restoreSpellBook: true);
+            loadout.Apply(session.SelectedClass, arenaMode: true);
         }
 
         DpsCombat dps = GetComponent<DpsCombat>();

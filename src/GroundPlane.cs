@@ -6,6 +6,10 @@ public static class GroundPlane
     public const float TopY = 0f;
     public const float OverlayThickness = 0.06f;
     public const float SurfaceLift = 0.06f;
+    /// <summary>Walk floor: units and props stand at TopY.</summary>
+    public const float GroundY = TopY;
+    /// <summary>Grass top surface, the same as TopY.</summary>
+    public const float GrassTopY = TopY;
 
     public static float OverlayTopY => SurfaceLift;
     /// <summary>

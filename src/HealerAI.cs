@@ -179,7 +179,7 @@ public class HealerAI : MonoBehaviour
         {
             if (tm.team != team) continue;
             // Only a Player-role member of the same team is followed; the first one found wins.
-            if (tm.role != UnitRole.Player) continue;
+            if (tm.role != ClassRole.Player) continue;
             if (tm.gameObject == gameObject) continue;
             _followTarget = tm.transform;
             return;
@@ -420,7 +420,7 @@ public class HealerAI : MonoBehaviour
             else if (h.Normalized <= 0.65f)
                 score += 20f;
 
-            if (tm.role == UnitRole.Player)
+            if (tm.role == ClassRole.Player)
                 score += 8f;
             if (RecentlyDamaged(h))
                 score += 12f;

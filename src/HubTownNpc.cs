@@ -89,6 +89,7 @@ public class HubTownNpc : MonoBehaviour
         // Unsubscribe before subscribing so repeated Ensure calls leave exactly one handler.
         _health.Died -= OnDied;
         _health.Died += OnDied;
+        if (GetComponent<HealthBar>() == null) gameObject.AddComponent<HealthBar>();
 
         NetworkPlayerClickVolume.Ensure(gameObject);
         UnitGhostCollision.Apply(gameObject);

@@ -619,7 +619,7 @@ public class PlayerSocialUI : MonoBehaviour
         string party = _inspectTarget.InParty
             ? (_inspectTarget.IsPartyLeader ? string.Format("Party leader (id {0})", _inspectTarget.PartyId) : string.Format("In party (id {0})", _inspectTarget.PartyId))
             : "Niet in een party";
-        string duel = _inspectTarget.DuelState == DuelPvPState.Idle ? "Niet aan het duelleren" : string.Format("Duel: {0}", _inspectTarget.DuelState);
+        string duel = _inspectTarget.DuelState == PlayerDuel.DuelState.None ? "Niet aan het duelleren" : string.Format("Duel: {0}", _inspectTarget.DuelState);
 
         var hp = _inspectTarget.GetComponent<Health>();
         string hpLine = hp != null ? string.Format("HP  {0:0}/{1:0}", hp.Current, hp.Max) : "HP  —";

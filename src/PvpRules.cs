@@ -94,7 +94,7 @@ public static class PvpRules
         if (a.DuelOpponentClientId != b.Owner.ClientId ||
             b.DuelOpponentClientId != a.Owner.ClientId)
             return false;
-        return a.DuelState != PlayerDuel.DuelState.Idle &&
-               b.DuelState != PlayerDuel.DuelState.Idle;
+        return a.DuelState != PlayerDuel.DuelState.None &&
+               b.DuelState != PlayerDuel.DuelState.None;
     }
 }

@@ -382,7 +382,7 @@ public class UnitFramesUI : MonoBehaviour
                 // With mana: the mana bar starts at hpH + 3 and is 11 tall, ending at 28; a
                 // 4-pixel gap gives hpH + 18 = 32. Without mana: 16 + 4 = 20.
                 float auraY = mana != null ? barY + hpH + 18f : barY + hpH + 4f;
-                StatusUi.DrawAuras(new Rect(barX, auraY, barW, 16f), health.gameObject, includeSpeed: true);
+                StatusUi.DrawAuras(new Rect(barX, auraY, barW, 16f), health.gameObject, compact: true);
             }
         }
         else

@@ -1,0 +1,28 @@
+// Stand-in for UnityEngine's Ray (camera rays handed to the physics queries).
+namespace UnityEngine
+{
+    /// <summary>Half-line from origin along a unit direction.</summary>
+    public struct Ray
+    {
+        private Vector3 _origin;
+        private Vector3 _direction;
+
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            _origin = origin;
+            _direction = direction.normalized;
+        }
+
+        public Vector3 origin
+        {
+            get => _origin;
+            set => _origin = value;
+        }
+
+        public Vector3 direction
+        {
+            get => _direction;
+            set => _direction = value.normalized;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for UnityEngine's PrimitiveType.
+namespace UnityEngine
+{
+    /// <summary>The built-in shapes GameObject.CreatePrimitive makes.</summary>
+    public enum PrimitiveType
+    {
+        Sphere = 0,
+        Capsule = 1,
+        Cylinder = 2,
+        Cube = 3,
+        Plane = 4,
+        Quad = 5
+    }
+}
