@@ -13,7 +13,7 @@ using UnityEngine.InputSystem;
 public static class Program
 {
     static readonly BlockingCollection<string> Lines = new BlockingCollection<string>();
-    static int _framesToRun;
+    static int _framesToRun = 1;
     static double _waitUntil;
 
     public static int Main(string[] args)

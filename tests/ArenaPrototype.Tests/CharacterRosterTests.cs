@@ -3,12 +3,11 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>The character list on the select screen, as saved in PlayerPrefs.</summary>
-[Collection("Saves")]
 public class CharacterRosterTests
 {
-    public CharacterRosterTests(SavesFixture saves)
+    public CharacterRosterTests()
     {
-        saves.UseFreshDataFolder();
+        TestGame.UseFreshDataFolder();
     }
 
     [Theory]
