@@ -60,7 +60,7 @@ public class ArenaSceneBootstrap : MonoBehaviour
         PlayerFactory.Create(new Vector3(0f, 0f, -10f), session.SelectedClass, arenaMode: true);
     }
 
-    static void EnsureCamera()
+    internal static void EnsureCamera()
     {
         if (Camera.main != null)
         {
