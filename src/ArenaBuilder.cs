@@ -487,6 +487,7 @@ public class ArenaBuilder : MonoBehaviour
         tm.displayName = displayName;
 
         NetworkPlayerClickVolume.Ensure(go);
+        CombatStatsTracker.Ensure(go);
 
         if (healerRole) go.AddComponent<HealerAI>();
         else go.AddComponent<EnemyAI>();

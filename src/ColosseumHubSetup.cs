@@ -257,11 +257,13 @@ public class ColosseumHubSetup : MonoBehaviour
 
     private static void CreatePitFloor(Transform parent, float radius)
     {
-        var go = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
+        // A flat box: a cylinder primitive's CapsuleCollider, squashed this thin, turns into a
+        // sphere of the full radius that rises out of the pit.
+        var go = GameObject.CreatePrimitive(PrimitiveType.Cube);
         go.name = "PitFloor";
         go.transform.SetParent(parent, false);
         go.transform.localPosition = new Vector3(0f, -0.13f, 0f);
-        go.transform.localScale = new Vector3(radius * 2f, 0.15f, radius * 2f);
+        go.transform.localScale = new Vector3(radius * 2f, 0.3f, radius * 2f);
         StripVisualKeepCollider(go);
     }
 

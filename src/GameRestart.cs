@@ -111,6 +111,14 @@ public class GameRestart : MonoBehaviour
             move.enabled = true;
         }
 
+        // The death reset turns every combat kit back on, so it runs before the loadout picks the
+        // class's own.
+        PlayerDeath death = GetComponent<PlayerDeath>();
+        if (death != null)
+        {
+            death.ResetForNewRound();
+        }
+
         ClassLoadout loadout = GetComponent<ClassLoadout>();
         GameSession session = GameSession.Ensure();
         if (loadout != null)
@@ -136,12 +144,6 @@ public class GameRestart : MonoBehaviour
         {
             targeting.enabled = true;
             targeting.ClearTarget();
-        }
-
-        PlayerDeath death = GetComponent<PlayerDeath>();
-        if (death != null)
-        {
-            death.ResetForNewRound();
         }
 
         RoundManager round = GetComponent<RoundManager>();

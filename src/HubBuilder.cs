@@ -162,9 +162,9 @@ public class HubBuilder : MonoBehaviour
                 Transform g = _ground.GetChild(i);
                 if (g == null) continue;
                 string n = g.name;
-                // Grass and overlay slabs have already been placed by FixOverlayGroundHeights.
-                // Only the other ground children are planted.
-                if (n == "Grass" || GroundPlane.IsOverlayGroundName(n)) continue;
+                // Grass, overlay slabs and WalkFloor have already been placed by
+                // FixOverlayGroundHeights. Only the other ground children are planted.
+                if (n == "Grass" || n == HubGround.WalkFloorName || GroundPlane.IsOverlayGroundName(n)) continue;
                 GroundPlane.PlantMinY(g, GroundPlane.OverlayTopY, 12f);
             }
         }

@@ -218,6 +218,13 @@ public class HudChatPanel : MonoBehaviour
             _self?.RequestDance();
             return;
         }
+        // The party, duel and inspect commands are the social UI's; it reports unknown ones.
+        PlayerSocialUI social = _self != null ? _self.GetComponent<PlayerSocialUI>() : null;
+        if (social != null)
+        {
+            social.HandleSlash(msg);
+            return;
+        }
         PlayerChat.AddLocalSystem("Onbekend commando: " + cmd);
     }
 }

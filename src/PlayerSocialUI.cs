@@ -304,7 +304,7 @@ public class PlayerSocialUI : MonoBehaviour
         _self.SendChat(_channel, text);
     }
 
-    private void HandleSlash(string raw)
+    public void HandleSlash(string raw)
     {
         // Splits at most once, so "/p hello there" gives the command "/p" and "hello there".
         // Trimming in SubmitChat guarantees parts has at least one entry here.

@@ -122,6 +122,10 @@ public static class Program
                     float.Parse(parts[1], CultureInfo.InvariantCulture));
                 Settle();
                 break;
+            case "scroll":
+                InputHost.Scroll(float.Parse(rest, CultureInfo.InvariantCulture));
+                Settle();
+                break;
             case "ui":
                 if (!EventSystemHost.Click(rest))
                     Console.WriteLine("ui: no active object named '" + rest + "'");

@@ -12,7 +12,8 @@ namespace FishNet.Managing
 {
     /// <summary>
     /// Holds the managers as components on its own object (added when missing) and drives them
-    /// once a frame: work queued between the host's server and client, then the tick.
+    /// once a frame: work queued between the host's server and client, what the transport
+    /// received, then the tick.
     /// </summary>
     public sealed class NetworkManager : MonoBehaviour
     {
@@ -87,6 +88,8 @@ namespace FishNet.Managing
             {
                 _localQueue.Dequeue()();
             }
+
+            TransportManager.Transport.IterateIncoming();
 
             if (IsServerStarted || IsClientStarted)
             {

@@ -129,9 +129,37 @@ namespace FishNet.Object
             ObjectId = objectId;
             Owner = owner ?? NetworkConnection.Empty;
             _behaviours = GetComponentsInChildren<NetworkBehaviour>(true);
-            foreach (NetworkBehaviour behaviour in _behaviours)
+            for (int i = 0; i < _behaviours.Length; i++)
             {
-                behaviour.BindSyncTypes();
+                _behaviours[i].BindSyncTypes(i);
+            }
+        }
+
+        /// <summary>The NetworkBehaviour at an index (the order of the components on both sides), or null.</summary>
+        internal NetworkBehaviour Behaviour(int index)
+        {
+            return index >= 0 && index < _behaviours.Length ? _behaviours[index] : null;
+        }
+
+        /// <summary>Each behaviour's SyncVar values, for the spawn message.</summary>
+        internal string[][] WriteSyncValues()
+        {
+            string[][] values = new string[_behaviours.Length][];
+            for (int i = 0; i < _behaviours.Length; i++)
+            {
+                values[i] = _behaviours[i].WriteSyncValues();
+            }
+
+            return values;
+        }
+
+        /// <summary>Takes the values a spawn message carries, before the object starts on this client.</summary>
+        internal void ReadSyncValues(string[][] values)
+        {
+            NetworkBehaviour[] behaviours = GetComponentsInChildren<NetworkBehaviour>(true);
+            for (int i = 0; i < behaviours.Length && values != null && i < values.Length; i++)
+            {
+                behaviours[i].ReadSyncValues(values[i]);
             }
         }
 
@@ -146,6 +174,12 @@ namespace FishNet.Object
             if (IsServerInitialized && _networkManager != null)
             {
                 _networkManager.ServerManager.Objects.Spawned.Remove(ObjectId);
+            }
+
+            if (_networkManager != null && _networkManager.ClientManager.Objects.TryGetValue(ObjectId, out NetworkObject known)
+                && ReferenceEquals(known, this))
+            {
+                _networkManager.ClientManager.Objects.Remove(ObjectId);
             }
 
             DeinitializeClient();

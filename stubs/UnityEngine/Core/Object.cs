@@ -30,10 +30,17 @@ namespace UnityEngine
         string _name = "";
         internal bool destroyed;
 
+        /// <summary>A component's name is its GameObject's name, as in Unity.</summary>
         public string name
         {
-            get => _name;
-            set => _name = value ?? "";
+            get => this is Component c && !ReferenceEquals(c.gameObject, null) ? c.gameObject.name : _name;
+            set
+            {
+                if (this is Component c && !ReferenceEquals(c.gameObject, null))
+                    c.gameObject.name = value;
+                else
+                    _name = value ?? "";
+            }
         }
 
         public HideFlags hideFlags { get; set; }
@@ -42,7 +49,7 @@ namespace UnityEngine
 
         public EntityId GetEntityId() => new EntityId((ulong)_id);
 
-        public override string ToString() => _name + " (" + GetType().Name + ")";
+        public override string ToString() => name + " (" + GetType().Name + ")";
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull(this);
 

@@ -103,6 +103,9 @@ namespace UnityEngine
                 return null;
             }
             asset.name = Path.GetFileNameWithoutExtension(file);
+            // A placeholder clip (an empty file: no art ships) lasts one second, so it can play.
+            if (asset is AnimationClip clip)
+                clip.length = 1f;
             return asset;
         }
     }

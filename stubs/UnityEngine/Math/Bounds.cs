@@ -5,51 +5,29 @@ using System.Globalization;
 namespace UnityEngine
 {
     /// <summary>Axis-aligned box given by its center and extents (half the size).</summary>
-    public struct Bounds : IEquatable<Bounds>
+    public struct Bounds
     {
-        private Vector3 _center;
-        private Vector3 _extents;
-
         public Bounds(Vector3 center, Vector3 size)
         {
-            _center = center;
-            _extents = size * 0.5f;
+            this.center = center;
+            extents = size * 0.5f;
         }
 
-        public Vector3 center
-        {
-            get => _center;
-            set => _center = value;
-        }
+        public Vector3 center { get; set; }
 
-        public Vector3 extents
-        {
-            get => _extents;
-            set => _extents = value;
-        }
+        /// <summary>Half the size.</summary>
+        public Vector3 extents { get; set; }
 
-        public Vector3 size
-        {
-            get => _extents * 2f;
-            set => _extents = value * 0.5f;
-        }
+        public Vector3 size => extents * 2f;
 
-        public Vector3 min
-        {
-            get => _center - _extents;
-            set => SetMinMax(value, max);
-        }
+        public Vector3 min => center - extents;
 
-        public Vector3 max
-        {
-            get => _center + _extents;
-            set => SetMinMax(min, value);
-        }
+        public Vector3 max => center + extents;
 
-        public void SetMinMax(Vector3 min, Vector3 max)
+        private void SetMinMax(Vector3 min, Vector3 max)
         {
-            _extents = (max - min) * 0.5f;
-            _center = min + _extents;
+            extents = (max - min) * 0.5f;
+            center = min + extents;
         }
 
         /// <summary>Grows the box to include point.</summary>
@@ -87,11 +65,7 @@ namespace UnityEngine
             return lo.x <= ohi.x && hi.x >= olo.x && lo.y <= ohi.y && hi.y >= olo.y && lo.z <= ohi.z && hi.z >= olo.z;
         }
 
-        public bool Equals(Bounds other) => _center.Equals(other._center) && _extents.Equals(other._extents);
-        public override bool Equals(object other) => other is Bounds b && Equals(b);
-        public override int GetHashCode() => HashCode.Combine(_center, _extents);
-
         public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", _center, _extents);
+            string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", center, extents);
     }
 }

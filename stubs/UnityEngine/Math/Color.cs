@@ -1,11 +1,10 @@
 // Stand-in for UnityEngine's Color (RGBA floats used by the game's UI and materials).
-using System;
 using System.Globalization;
 
 namespace UnityEngine
 {
     /// <summary>RGBA color with float components in 0..1.</summary>
-    public struct Color : IEquatable<Color>
+    public struct Color
     {
         public float r;
         public float g;
@@ -42,10 +41,6 @@ namespace UnityEngine
 
         /// <summary>Scales every channel, alpha included.</summary>
         public static Color operator *(Color a, float b) => new Color(a.r * b, a.g * b, a.b * b, a.a * b);
-
-        public bool Equals(Color other) => r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a);
-        public override bool Equals(object other) => other is Color c && Equals(c);
-        public override int GetHashCode() => HashCode.Combine(r, g, b, a);
 
         public override string ToString() =>
             string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);

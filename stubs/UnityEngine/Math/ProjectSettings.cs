@@ -53,8 +53,6 @@ namespace UnityEngine
         /// <summary>The name of the layer, or "" when it has none or is out of range.</summary>
         public static string LayerToName(int layer) => layer >= 0 && layer < LayerCount ? Layers[layer] : "";
 
-        public static bool HasTag(string tag) => ((List<string>)Tags).Contains(tag);
-
         private static void Load()
         {
             if (_layers != null)

@@ -4,25 +4,14 @@ namespace UnityEngine
     /// <summary>Half-line from origin along a unit direction.</summary>
     public struct Ray
     {
-        private Vector3 _origin;
-        private Vector3 _direction;
-
         public Ray(Vector3 origin, Vector3 direction)
         {
-            _origin = origin;
-            _direction = direction.normalized;
+            this.origin = origin;
+            this.direction = direction.normalized;
         }
 
-        public Vector3 origin
-        {
-            get => _origin;
-            set => _origin = value;
-        }
+        public Vector3 origin { get; }
 
-        public Vector3 direction
-        {
-            get => _direction;
-            set => _direction = value.normalized;
-        }
+        public Vector3 direction { get; }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the uGUI input module's work, driven by the host: pointer events from the mouse or by name, selection, typing, and the uGUI screen listing.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
@@ -32,14 +33,25 @@ namespace UnityEngine.EventSystems
             return true;
         }
 
-        /// <summary>Queues a drag of fromName that is dropped on toName.</summary>
+        /// <summary>
+        /// Queues a drag of fromName that is dropped on toName, or at the screen point "X,Y" (on what lies
+        /// there, if anything).
+        /// </summary>
         public static bool Drag(string fromName, string toName)
         {
             GameObject from = FindActive(fromName);
+            string[] xy = toName.Split(',');
+            if (from != null && xy.Length == 2 &&
+                float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x) &&
+                float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+            {
+                Queued.Add(() => DragNow(from, null, new Vector2(x, y)));
+                return true;
+            }
             GameObject to = FindActive(toName);
             if (from == null || to == null)
                 return false;
-            Queued.Add(() => DragNow(from, to));
+            Queued.Add(() => DragNow(from, to, Vector2.zero));
             return true;
         }
 
@@ -63,7 +75,10 @@ namespace UnityEngine.EventSystems
             return true;
         }
 
-        /// <summary>One line per active uGUI Button, InputField and non-empty Text (outside those), top canvas first.</summary>
+        /// <summary>
+        /// One line per active uGUI Button, InputField, non-empty Text (outside those) and Image showing a named
+        /// sprite, top canvas first.
+        /// </summary>
         public static IEnumerable<string> DescribeActiveUi()
         {
             var lines = new List<string>();
@@ -87,6 +102,11 @@ namespace UnityEngine.EventSystems
                          go.GetComponentInParent<Button>() == null && go.GetComponentInParent<InputField>() == null)
                 {
                     lines.Add($"Text {PathOf(t)} \"{Escape(text.text)}\"");
+                }
+                else if (go.GetComponent<Image>() is Image image && image.isActiveAndEnabled && image.sprite != null &&
+                         !string.IsNullOrEmpty(image.sprite.name))
+                {
+                    lines.Add($"Image {PathOf(t)} \"{Escape(image.sprite.name)}\"");
                 }
             }
             return lines;
@@ -241,9 +261,10 @@ namespace UnityEngine.EventSystems
             Release(data, go);
         }
 
-        static void DragNow(GameObject from, GameObject to)
+        /// <summary>Drags from onto to, or (to null) to the point, dropping on the top object there.</summary>
+        static void DragNow(GameObject from, GameObject to, Vector2 point)
         {
-            if (from == null || to == null || !from.activeInHierarchy || !to.activeInHierarchy)
+            if (from == null || !from.activeInHierarchy || (to != null && !to.activeInHierarchy))
                 return;
             var data = new PointerEventData(EventSystem.current)
             {
@@ -254,7 +275,12 @@ namespace UnityEngine.EventSystems
             Press(data, from);
             if (data.pointerDrag != null)
                 BeginDrag(data);
-            Vector2 target = CentreOf(to);
+            Vector2 target = to != null ? CentreOf(to) : point;
+            if (to == null)
+            {
+                List<GameObject> hits = RaycastAll(point);
+                to = hits.Count > 0 ? hits[0] : null;
+            }
             data.delta = target - data.position;
             data.position = target;
             data.pointerEnter = to;

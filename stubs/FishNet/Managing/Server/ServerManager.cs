@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using FishNet.Broadcast;
+using FishNet.Component.Transforming;
 using FishNet.Connection;
 using FishNet.Managing.Client;
 using FishNet.Object;
@@ -12,12 +13,14 @@ namespace FishNet.Managing.Server
 {
     /// <summary>
     /// The server side of a NetworkManager: follows the transport's server state, keeps a
-    /// NetworkConnection per connected client, spawns and despawns NetworkObjects and dispatches
-    /// broadcasts sent by clients.
+    /// NetworkConnection per connected client, spawns and despawns NetworkObjects, dispatches
+    /// broadcasts sent by clients and sends remote clients what they need to follow the world.
     /// </summary>
     public sealed class ServerManager : MonoBehaviour
     {
         private readonly Dictionary<Type, Delegate> _broadcastHandlers = new Dictionary<Type, Delegate>();
+        private readonly Dictionary<string, Action<NetworkConnection, string>> _broadcastReaders =
+            new Dictionary<string, Action<NetworkConnection, string>>();
         private LocalConnectionState _state = LocalConnectionState.Stopped;
         private int _nextObjectId;
         private NetworkManager _networkManager;
@@ -71,7 +74,7 @@ namespace FishNet.Managing.Server
 
         /// <summary>
         /// Gives the object an id and owner and starts it on the server; the host's own client
-        /// starts it at once.
+        /// starts it at once, remote clients rebuild it from the spawn message.
         /// </summary>
         public void Spawn(NetworkObject nob, NetworkConnection ownerConnection = null)
         {
@@ -94,6 +97,35 @@ namespace FishNet.Managing.Server
             {
                 nob.InitializeClient(NetworkManager, objectId, owner);
             }
+
+            SendToRemotes(SpawnMessage(nob), null);
+        }
+
+        /// <summary>
+        /// What a client needs to rebuild the object: its name, its FishNet components and
+        /// NetworkBehaviours by type, pose, owner and the current SyncVar values.
+        /// </summary>
+        private static NetMessage SpawnMessage(NetworkObject nob)
+        {
+            List<string> types = new List<string>();
+            foreach (UnityEngine.Component component in nob.GetComponents<UnityEngine.Component>())
+            {
+                if (component is NetworkObject || component is NetworkBehaviour)
+                {
+                    types.Add(NetJson.TypeName(component.GetType()));
+                }
+            }
+
+            return new NetMessage
+            {
+                Kind = NetMessage.Spawn,
+                Id = nob.ObjectId,
+                Owner = nob.Owner.ClientId,
+                Name = nob.gameObject.name,
+                Items = types.ToArray(),
+                Pose = NetMessage.PoseOf(nob.transform),
+                SyncValues = nob.WriteSyncValues()
+            };
         }
 
         public void Despawn(GameObject go)
@@ -114,6 +146,7 @@ namespace FishNet.Managing.Server
             }
 
             Objects.Spawned.Remove(nob.ObjectId);
+            SendToRemotes(new NetMessage { Kind = NetMessage.Despawn, Id = nob.ObjectId }, null);
             nob.DeinitializeClient();
             nob.DeinitializeServer();
             Destroy(nob.gameObject);
@@ -124,6 +157,8 @@ namespace FishNet.Managing.Server
         {
             _broadcastHandlers.TryGetValue(typeof(T), out Delegate existing);
             _broadcastHandlers[typeof(T)] = Delegate.Combine(existing, handler);
+            _broadcastReaders[typeof(T).FullName] = (connection, json) =>
+                HandleBroadcast(connection, (T)NetJson.Read(json, typeof(T)), Channel.Reliable);
         }
 
         public void UnregisterBroadcast<T>(Action<NetworkConnection, T, Channel> handler) where T : struct, IBroadcast
@@ -143,11 +178,19 @@ namespace FishNet.Managing.Server
                 return;
             }
 
-            // Only the host's own client is reached for now; remote clients get it through the transport.
             if (connection.IsLocalClient)
             {
                 ClientManager client = NetworkManager.ClientManager;
                 NetworkManager.EnqueueLocal(() => client.HandleBroadcast(message, channel));
+            }
+            else
+            {
+                Send(connection, new NetMessage
+                {
+                    Kind = NetMessage.Broadcast,
+                    Name = typeof(T).FullName,
+                    Data = NetJson.Write(message, typeof(T))
+                });
             }
         }
 
@@ -170,6 +213,69 @@ namespace FishNet.Managing.Server
             }
         }
 
+        /// <summary>Sends a message to a remote client; the host's own client never goes through the transport.</summary>
+        internal void Send(NetworkConnection connection, NetMessage message)
+        {
+            if (Started && connection != null && connection.IsActive
+                && connection.ClientId != NetworkManager.TransportManager.Transport.ClientHostId)
+            {
+                NetworkManager.TransportManager.Transport.SendToClient(connection.ClientId, NetJson.Encode(message));
+            }
+        }
+
+        /// <summary>Sends a message to every remote client but one (null: all).</summary>
+        internal void SendToRemotes(NetMessage message, NetworkConnection except)
+        {
+            foreach (NetworkConnection connection in Clients.Values)
+            {
+                if (connection != except)
+                {
+                    Send(connection, message);
+                }
+            }
+        }
+
+        /// <summary>A message from a remote client: a broadcast, a ServerRpc or its object's pose.</summary>
+        internal void HandleData(int connectionId, byte[] data)
+        {
+            if (!Clients.TryGetValue(connectionId, out NetworkConnection sender))
+            {
+                return;
+            }
+
+            NetMessage message = NetJson.Decode(data);
+            if (message.Kind == NetMessage.Broadcast)
+            {
+                if (_broadcastReaders.TryGetValue(message.Name, out Action<NetworkConnection, string> read))
+                {
+                    read(sender, message.Data);
+                }
+
+                return;
+            }
+
+            if (!Objects.Spawned.TryGetValue(message.Id, out NetworkObject nob) || nob == null)
+            {
+                return;
+            }
+
+            // Only the owner may call its object's ServerRpcs and move it.
+            if (nob.Owner != sender)
+            {
+                Debug.LogWarning($"[FishNet] Client {connectionId} sent {message.Kind} for object {message.Id}, which it does not own.");
+                return;
+            }
+
+            if (message.Kind == NetMessage.Rpc)
+            {
+                nob.Behaviour(message.Behaviour)?.RunRpc(message.Name, message.Items, sender);
+            }
+            else if (message.Kind == NetMessage.PoseKind)
+            {
+                nob.GetComponent<NetworkTransform>()?.ApplyOwnerPose(message.Pose);
+            }
+        }
+
         /// <summary>The transport's server state; a stopped server despawns everything it spawned.</summary>
         internal void HandleServerConnectionState(ServerConnectionStateArgs args)
         {
@@ -189,7 +295,8 @@ namespace FishNet.Managing.Server
         }
 
         /// <summary>
-        /// A client connected or left. A leaving client's objects are despawned.
+        /// A client connected or left. A remote client is told its id, the server's tick, the
+        /// global scenes and every spawned object; a leaving client's objects are despawned.
         /// </summary>
         internal void HandleRemoteConnectionState(RemoteConnectionStateArgs args)
         {
@@ -198,6 +305,17 @@ namespace FishNet.Managing.Server
             {
                 connection = new NetworkConnection(NetworkManager, args.ConnectionId);
                 Clients[args.ConnectionId] = connection;
+                Send(connection, new NetMessage { Kind = NetMessage.Welcome, Id = args.ConnectionId, Tick = NetworkManager.TimeManager.Tick });
+                NetMessage scenes = NetworkManager.SceneManager.GlobalScenesMessage();
+                if (scenes != null)
+                {
+                    Send(connection, scenes);
+                }
+
+                foreach (NetworkObject nob in Objects.Spawned.Values)
+                {
+                    Send(connection, SpawnMessage(nob));
+                }
             }
             else
             {

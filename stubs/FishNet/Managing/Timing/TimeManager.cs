@@ -31,6 +31,14 @@ namespace FishNet.Managing.Timing
             return (uint)Math.Ceiling(time / TickDelta);
         }
 
+        /// <summary>A remote client starts counting from the server's tick, so both name the same moment alike.</summary>
+        internal void SetTick(uint tick)
+        {
+            Tick = tick;
+            LocalTick = tick;
+            _elapsed = 0d;
+        }
+
         /// <summary>Called by the NetworkManager each frame while the network runs.</summary>
         internal void AdvanceTime(double deltaTime)
         {

@@ -26,6 +26,8 @@ namespace FishNet.Managing.Transporting
                     _transport.OnServerConnectionState += networkManager.ServerManager.HandleServerConnectionState;
                     _transport.OnClientConnectionState += networkManager.ClientManager.HandleClientConnectionState;
                     _transport.OnRemoteConnectionState += networkManager.ServerManager.HandleRemoteConnectionState;
+                    _transport.OnServerReceived += networkManager.ServerManager.HandleData;
+                    _transport.OnClientReceived += networkManager.ClientManager.HandleData;
                 }
 
                 return _transport;

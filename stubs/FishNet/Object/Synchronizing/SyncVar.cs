@@ -1,18 +1,26 @@
 // Stand-in for FishNet's SyncVar<T> (a field the server keeps in step on every client).
 using System.Collections.Generic;
+using FishNet.Managing;
 
 namespace FishNet.Object.Synchronizing
 {
     /// <summary>A sync type held by a NetworkBehaviour field; bound to it when the object spawns.</summary>
     internal interface ISyncType
     {
-        void Bind(NetworkBehaviour behaviour);
+        void Bind(NetworkBehaviour behaviour, int index);
+
+        /// <summary>The value as JSON.</summary>
+        string Write();
+
+        /// <summary>Sets the value from JSON; raise: OnChange as a client when it changed.</summary>
+        void Read(string json, bool raise);
     }
 
     /// <summary>
     /// A value with a change event. Setting a new value raises OnChange on the side that set it:
     /// asServer true on the server, false on a client or before the object is spawned; a host
-    /// gets both.
+    /// gets both. A value set on the server goes to every remote client, which raises OnChange
+    /// with asServer false.
     /// </summary>
     public class SyncVar<T> : ISyncType
     {
@@ -21,6 +29,7 @@ namespace FishNet.Object.Synchronizing
 
         private T _value;
         private NetworkBehaviour _behaviour;
+        private int _index;
 
         public SyncVar(T initialValue)
         {
@@ -45,6 +54,14 @@ namespace FishNet.Object.Synchronizing
                 bool asClient = _behaviour != null && _behaviour.IsClientInitialized;
                 if (asServer)
                 {
+                    _behaviour.ServerManager.SendToRemotes(new NetMessage
+                    {
+                        Kind = NetMessage.Sync,
+                        Id = _behaviour.NetworkObject.ObjectId,
+                        Behaviour = _behaviour.BehaviourIndex,
+                        Index = _index,
+                        Data = NetJson.Write(value, typeof(T))
+                    }, null);
                     OnChange?.Invoke(prev, value, true);
                 }
 
@@ -55,9 +72,25 @@ namespace FishNet.Object.Synchronizing
             }
         }
 
-        void ISyncType.Bind(NetworkBehaviour behaviour)
+        void ISyncType.Bind(NetworkBehaviour behaviour, int index)
         {
             _behaviour = behaviour;
+            _index = index;
+        }
+
+        string ISyncType.Write()
+        {
+            return NetJson.Write(_value, typeof(T));
+        }
+
+        void ISyncType.Read(string json, bool raise)
+        {
+            T prev = _value;
+            _value = (T)NetJson.Read(json, typeof(T));
+            if (raise && !EqualityComparer<T>.Default.Equals(prev, _value))
+            {
+                OnChange?.Invoke(prev, _value, false);
+            }
         }
     }
 }
