@@ -5,8 +5,11 @@ using Xunit;
 /// <summary>The 2v2 arena: entered from the Arena Master, fought to a round end, rated and left.</summary>
 public class ArenaTests
 {
-    /// <summary>A new character in the arena; through the hub's Arena Master when viaHub, else straight from character select.</summary>
-    static GameObject EnterArena(bool viaHub = false)
+    /// <summary>
+    /// A new character in the arena, through the hub's Arena Master when viaHub, else straight from
+    /// character select; past the round's start grace unless told otherwise.
+    /// </summary>
+    static GameObject EnterArena(bool viaHub = false, bool pastGrace = true)
     {
         TestGame.Boot();
         TestGame.Click("Create New Character");
@@ -26,8 +29,9 @@ public class ArenaTests
             SceneFlow.EnterArena(GameSession.Instance.SelectedClass);
             TestGame.Frames(2);
         }
-        // Past the round's start grace, so both sides have been seen alive.
-        TestGame.Seconds(1f);
+        // Past the grace both sides have been seen alive.
+        if (pastGrace)
+            TestGame.Seconds(1f);
         return GameObject.Find("Player");
     }
 
@@ -127,13 +131,7 @@ public class ArenaTests
     [Fact]
     public void SideKilledBeforeItWasSeenAlive_DoesNotEndTheRound()
     {
-        TestGame.Boot();
-        TestGame.Click("Create New Character");
-        TestGame.Click("Create");
-        GameSession.Ensure().ApplyCharacter(CharacterRoster.GetAll()[0]);
-        SceneFlow.EnterArena(PlayerClass.Dps);
-        TestGame.Frames(2);
-        GameObject player = GameObject.Find("Player");
+        GameObject player = EnterArena(pastGrace: false);
         Kill("Enemy DPS", player);
         Kill("Enemy Healer", player);
 

@@ -148,7 +148,8 @@ public class NetworkTests : IClassFixture<NetworkWorld>
         _world.Ann.Chat("/duel");
         _world.Bo.Until("HeroAnn daagt je uit tot een duel");
         _world.Bo.Send("key Y");
-        _world.Ann.Until("DUEL [1-3]");
+        // The countdown's start is in the chat log; its 3 s label can be missed by a slow poll.
+        _world.Ann.Until("start in 3s!");
         Assert.Matches("^DuelFlag at \\(-55\\.00, ", _world.Bo.Where("DuelFlag"));
         _world.Bo.Until("Duel — FIGHT!");
 
@@ -169,6 +170,24 @@ public class NetworkTests : IClassFixture<NetworkWorld>
         Assert.Contains("HeroBo", panel);
         Assert.Contains("Faction  Dawn", panel);
         _world.Ann.Send("click Close");
+    }
+
+    [Fact]
+    public void DanceIsSeenWithin25mAndRefusedInCombat()
+    {
+        _world.Bo.Chat("/dance");
+        _world.Ann.Until("HeroBo dances\\.");
+        _world.Bo.Chat("/g after-dance");
+        _world.Cy.Until("\\[HeroBo\\]: after-dance");
+        Assert.DoesNotContain("HeroBo dances.", _world.Cy.Screen());
+
+        // A frostbolt on the Dawn training dummy (the first one Tab finds) puts Bo in combat.
+        for (int i = 0; i < 12 && !_world.Bo.Screen().Contains("frame_target/Unit \"Training Dummy"); i++)
+            _world.Bo.Send("key Tab");
+        _world.Bo.Send("key Digit1");
+        _world.Bo.Until("frame_target/Unit \"Training Dummy  (?!50000/)\\d+/");
+        _world.Bo.Chat("/dance");
+        _world.Bo.Until("You can't do that while in combat\\.");
     }
 
     [Fact]

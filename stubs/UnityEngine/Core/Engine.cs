@@ -46,6 +46,18 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) => _objects.Add(go);
 
+        /// <summary>
+        /// Takes a new, bare object out of every scene as a prefab asset: Find and scene loads never see
+        /// it and its components get no messages; Instantiate gives an active copy in the scene.
+        /// </summary>
+        internal static GameObject MakeAsset(GameObject go)
+        {
+            _objects.Remove(go);
+            go.sceneField = default;
+            go.isAsset = true;
+            return go;
+        }
+
         internal static IEnumerable<GameObject> LiveObjects()
         {
             foreach (GameObject go in _objects.ToArray())

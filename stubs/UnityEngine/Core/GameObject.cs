@@ -10,6 +10,8 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal Scene sceneField;
+        /// <summary>A prefab asset (see Engine.MakeAsset): outside every scene, never active in a hierarchy.</summary>
+        internal bool isAsset;
         bool _activeSelf = true;
         int _layer;
         string _tag = "Untagged";
@@ -66,7 +68,7 @@ namespace UnityEngine
                 if (destroyed)
                     return false;
                 for (Transform t = transform; t != null; t = t.parentInternal)
-                    if (!t.gameObject._activeSelf)
+                    if (!t.gameObject._activeSelf || t.gameObject.isAsset)
                         return false;
                 return true;
             }

@@ -30,10 +30,13 @@ namespace UnityEngine
 
     /// <summary>
     /// Assets under the game's Resources folder (copied beside the game assembly). No art ships: a file
-    /// there is a blank placeholder, loaded as an empty asset of the asked type named after the file.
+    /// there is a blank placeholder, loaded as an empty asset of the asked type named after the file; a
+    /// model asked as a GameObject is a blank prefab, the same one on every load.
     /// </summary>
     public static class Resources
     {
+        static readonly Dictionary<string, GameObject> _prefabs = new Dictionary<string, GameObject>();
+
         static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static T Load<T>(string path) where T : Object
@@ -91,7 +94,9 @@ namespace UnityEngine
         {
             if (type == typeof(Object))
                 type = typeof(TextAsset);
-            if (typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject) || type.IsAbstract)
+            if (type == typeof(GameObject))
+                return Prefab(file);
+            if (typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
                 return null;
             Object asset;
             try
@@ -107,6 +112,13 @@ namespace UnityEngine
             if (asset is AnimationClip clip)
                 clip.length = 1f;
             return asset;
+        }
+
+        static GameObject Prefab(string file)
+        {
+            if (!_prefabs.TryGetValue(file, out GameObject prefab))
+                _prefabs[file] = prefab = Engine.MakeAsset(new GameObject(Path.GetFileNameWithoutExtension(file)));
+            return prefab;
         }
     }
 
