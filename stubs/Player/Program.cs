@@ -15,6 +15,7 @@ public static class Program
     static readonly BlockingCollection<string> Lines = new BlockingCollection<string>();
     static int _framesToRun = 1;
     static double _waitUntil;
+    static string _pendingClick;
 
     public static int Main(string[] args)
     {
@@ -68,6 +69,9 @@ public static class Program
 
     static void TakeCommand(bool server, double now)
     {
+        if (_pendingClick != null && !GUIHost.LastClickFound)
+            Console.WriteLine("click: no button or toggle '" + _pendingClick + "' on screen");
+        _pendingClick = null;
         if (!Lines.TryTake(out string line))
         {
             // End of input quits a client; a server runs until `quit` or it is stopped.
@@ -95,6 +99,7 @@ public static class Program
                 break;
             case "click":
                 GUIHost.QueueClick(rest);
+                _pendingClick = rest;
                 Settle();
                 break;
             case "type":
@@ -165,6 +170,9 @@ public static class Program
         return sb.ToString();
     }
 
+    /// <summary>Two decimals, with no "-0.00" for a value that rounds to zero.</summary>
+    static double Round(float v) => Math.Round(v, 2) + 0.0;
+
     static string Where(string name)
     {
         GameObject go = GameObject.Find(name);
@@ -173,7 +181,7 @@ public static class Program
         Vector3 p = go.transform.position;
         var sb = new StringBuilder();
         sb.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0} at ({1:0.00}, {2:0.00}, {3:0.00}) yaw {4:0}",
-            go.name, p.x, p.y, p.z, go.transform.eulerAngles.y));
+            go.name, Round(p.x), Round(p.y), Round(p.z), go.transform.eulerAngles.y));
         foreach (Component c in go.GetComponents<Component>())
             if (!(c is Behaviour b) || b.enabled)
                 sb.AppendLine("  " + c.GetType().Name);
