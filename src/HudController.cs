@@ -15,12 +15,6 @@ using UnityEngine.UI;
 [DefaultExecutionOrder(-50)]
 public class HudController : MonoBehaviour
 {
-    const string SysEdit = "sys:ToggleEditMode";
-    const string SysChat = "sys:OpenChat";
-    const string SysTarget = "sys:TargetNearest";
-    const string SysClear = "sys:ClearTarget";
-    const string SysFocus = "sys:FocusTarget";
-    const string SysClearFocus = "sys:ClearFocus";
     const float FrameWidth = 220f;
     const float RowHeight = 24f;
 
@@ -399,9 +393,9 @@ public class HudController : MonoBehaviour
             return;
         }
 
-        if (Pressed(SysEdit))
+        if (Pressed(HudProfile.SysEdit))
             SetEditMode(!EditMode);
-        if (Pressed(SysChat))
+        if (Pressed(HudProfile.SysChat))
             _chat?.FocusInput();
 
         var targeting = GetComponent<TargetingSystem>();
@@ -409,14 +403,14 @@ public class HudController : MonoBehaviour
         {
             // TargetingSystem reads Tab and X itself; these binds act here only when moved to
             // other keys, so one press never cycles twice.
-            if (Pressed(SysTarget) && !ReadByTargeting(SysTarget))
+            if (Pressed(HudProfile.SysTarget) && !ReadByTargeting(HudProfile.SysTarget))
                 targeting.CycleTarget();
-            if (Pressed(SysClear) && !ReadByTargeting(SysClear))
+            if (Pressed(HudProfile.SysClear) && !ReadByTargeting(HudProfile.SysClear))
                 targeting.ClearTarget();
             // Shift+F also matches plain F (Shift is a cast modifier), so clearing is checked first.
-            if (Pressed(SysClearFocus))
+            if (Pressed(HudProfile.SysClearFocus))
                 targeting.ClearFocus();
-            else if (Pressed(SysFocus))
+            else if (Pressed(HudProfile.SysFocus))
             {
                 if (targeting.CurrentTarget != null)
                     targeting.FocusCurrentTarget();
@@ -437,7 +431,7 @@ public class HudController : MonoBehaviour
     private bool ReadByTargeting(string sysId)
     {
         HudKeyChord c = _sysBinds[sysId];
-        return c.kind == HudKeyChord.DeviceKind.Key && c.key == (sysId == SysTarget ? Key.Tab : Key.X);
+        return c.kind == HudKeyChord.DeviceKind.Key && c.key == (sysId == HudProfile.SysTarget ? Key.Tab : Key.X);
     }
 
     private void ListenBind()

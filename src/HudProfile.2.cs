@@ -415,12 +415,12 @@ public static class HudProfile
     }
 
     const string World = "World";
-    const string SysEdit = "sys:ToggleEditMode";
-    const string SysChat = "sys:OpenChat";
-    const string SysTarget = "sys:TargetNearest";
-    const string SysClear = "sys:ClearTarget";
-    const string SysFocus = "sys:FocusTarget";
-    const string SysClearFocus = "sys:ClearFocus";
+    internal const string SysEdit = "sys:ToggleEditMode";
+    internal const string SysChat = "sys:OpenChat";
+    internal const string SysTarget = "sys:TargetNearest";
+    internal const string SysClear = "sys:ClearTarget";
+    internal const string SysFocus = "sys:FocusTarget";
+    internal const string SysClearFocus = "sys:ClearFocus";
 
     /// <summary>
     /// Eighteen keys: slots past index 17 never get a default bind.

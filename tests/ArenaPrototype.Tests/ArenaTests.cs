@@ -12,8 +12,7 @@ public class ArenaTests
     static GameObject EnterArena(bool viaHub = false, bool pastGrace = true)
     {
         TestGame.Boot();
-        TestGame.Click("Create New Character");
-        TestGame.Click("Create");
+        TestGame.CreateCharacter();
         if (viaHub)
         {
             TestGame.Click("Enter World");

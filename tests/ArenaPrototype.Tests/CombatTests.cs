@@ -13,10 +13,7 @@ public class CombatTests
     static GameObject EnterHub(string classButton, out Health dummy)
     {
         TestGame.Boot();
-        TestGame.Click("Create New Character");
-        if (classButton != null)
-            TestGame.Click(classButton);
-        TestGame.Click("Create");
+        TestGame.CreateCharacter(classButton == null ? new string[0] : new[] { classButton });
         TestGame.Click("Enter World");
         GameObject player = GameObject.Find("Player");
         dummy = GameObject.Find("TrainingDummy_Dawn").GetComponent<Health>();

@@ -10,10 +10,7 @@ public class HubTests
     static GameObject EnterHub(bool orc = false)
     {
         TestGame.Boot();
-        TestGame.Click("Create New Character");
-        if (orc)
-            TestGame.Click("Orc");
-        TestGame.Click("Create");
+        TestGame.CreateCharacter(orc ? new[] { "Orc" } : new string[0]);
         TestGame.Click("Enter World");
         TestGame.Frames(3);
         GameObject player = GameObject.Find("Player");

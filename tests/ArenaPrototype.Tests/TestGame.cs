@@ -32,6 +32,15 @@ public static class TestGame
         EngineHost.Frame();
     }
 
+    /// <summary>Creates a character through the form, clicking the given class/race/faction buttons first.</summary>
+    public static void CreateCharacter(params string[] formButtons)
+    {
+        Click("Create New Character");
+        foreach (string button in formButtons)
+            Click(button);
+        Click("Create");
+    }
+
     public static void Frames(int count) => EngineHost.Frames(count);
 
     public static void Seconds(float seconds) => EngineHost.Frames(Mathf.CeilToInt(seconds / EngineHost.DefaultFrameTime));

@@ -33,36 +33,24 @@ namespace FishNet.Object
         internal NetworkManager NetworkManager => _networkManager != null ? _networkManager : InstanceFinder.NetworkManager;
 
         /// <summary>Started by the server: OnStartNetwork (unless the client side started first), then OnStartServer.</summary>
-        internal void InitializeServer(NetworkManager networkManager, int objectId, NetworkConnection owner)
-        {
-            bool first = !IsSpawned;
-            Prepare(networkManager, objectId, owner);
-            IsServerInitialized = true;
-            if (first)
-            {
-                foreach (NetworkBehaviour behaviour in _behaviours)
-                {
-                    behaviour.OnStartNetwork();
-                }
-            }
-
-            foreach (NetworkBehaviour behaviour in _behaviours)
-            {
-                behaviour.OnStartServer();
-            }
-        }
+        internal void InitializeServer(NetworkManager networkManager, int objectId, NetworkConnection owner) =>
+            Initialize(networkManager, objectId, owner, true);
 
         /// <summary>Started on a client: OnStartNetwork (unless the server side started first), then OnStartClient.</summary>
         internal void InitializeClient(NetworkManager networkManager, int objectId, NetworkConnection owner)
         {
-            if (IsClientInitialized)
-            {
-                return;
-            }
+            if (!IsClientInitialized)
+                Initialize(networkManager, objectId, owner, false);
+        }
 
+        void Initialize(NetworkManager networkManager, int objectId, NetworkConnection owner, bool asServer)
+        {
             bool first = !IsSpawned;
             Prepare(networkManager, objectId, owner);
-            IsClientInitialized = true;
+            if (asServer)
+                IsServerInitialized = true;
+            else
+                IsClientInitialized = true;
             if (first)
             {
                 foreach (NetworkBehaviour behaviour in _behaviours)
@@ -73,7 +61,10 @@ namespace FishNet.Object
 
             foreach (NetworkBehaviour behaviour in _behaviours)
             {
-                behaviour.OnStartClient();
+                if (asServer)
+                    behaviour.OnStartServer();
+                else
+                    behaviour.OnStartClient();
             }
         }
 

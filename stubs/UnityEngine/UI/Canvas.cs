@@ -26,14 +26,9 @@ namespace UnityEngine
 
         public Camera worldCamera { get; set; }
 
-        /// <summary>The canvas scale: from its CanvasScaler when it has an enabled one.</summary>
         public float scaleFactor
         {
-            get
-            {
-                CanvasScaler scaler = GetComponent<CanvasScaler>();
-                return scaler != null && scaler.enabled ? scaler.CanvasScale() : _scaleFactor;
-            }
+            get => _scaleFactor;
             set => _scaleFactor = value;
         }
 

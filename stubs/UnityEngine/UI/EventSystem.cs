@@ -82,11 +82,6 @@ namespace UnityEngine.EventSystems
     {
     }
 
-    /// <summary>The legacy input module (holder).</summary>
-    public class StandaloneInputModule : BaseInputModule
-    {
-    }
-
     /// <summary>Data of an event.</summary>
     public class BaseEventData
     {
@@ -107,7 +102,7 @@ namespace UnityEngine.EventSystems
 
         internal GameObject pointerClick;
         internal bool eligibleForClick;
-        internal float clickTime;
+        internal Vector2 pressOrigin;
         internal List<GameObject> hovered = new List<GameObject>();
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
@@ -118,11 +113,7 @@ namespace UnityEngine.EventSystems
 
         public Vector2 delta { get; set; }
 
-        public Vector2 pressPosition { get; set; }
-
         public InputButton button { get; set; }
-
-        public int clickCount { get; set; }
 
         public bool dragging { get; set; }
 

@@ -15,7 +15,6 @@ namespace UnityEngine.EventSystems
     public static class EventSystemHost
     {
         const float DragThreshold = 10f;
-        const float DoubleClickTime = 0.3f;
 
         static readonly List<Action> Queued = new List<Action>();
         static readonly PointerEventData MousePointer = new PointerEventData(null);
@@ -241,7 +240,7 @@ namespace UnityEngine.EventSystems
             }
             if (data.pointerDrag == null)
                 return;
-            if (!data.dragging && (data.position - data.pressPosition).sqrMagnitude >= DragThreshold * DragThreshold)
+            if (!data.dragging && (data.position - data.pressOrigin).sqrMagnitude >= DragThreshold * DragThreshold)
                 BeginDrag(data);
             if (data.dragging && data.delta.sqrMagnitude > 0f)
                 Execute<IDragHandler>(data.pointerDrag, h => h.OnDrag(data));
@@ -295,7 +294,7 @@ namespace UnityEngine.EventSystems
         /// </summary>
         static void Press(PointerEventData data, GameObject over)
         {
-            data.pressPosition = data.position;
+            data.pressOrigin = data.position;
             data.eligibleForClick = true;
             data.dragging = false;
             GameObject selectable = GetHandler<Selectable>(over);
@@ -306,11 +305,6 @@ namespace UnityEngine.EventSystems
             GameObject click = GetHandler<IPointerClickHandler>(over);
             if (pressed == null)
                 pressed = click;
-            float now = Time.unscaledTime;
-            data.clickCount = pressed != null && pressed == data.pointerPress && now - data.clickTime < DoubleClickTime
-                ? data.clickCount + 1
-                : 1;
-            data.clickTime = now;
             data.pointerPress = pressed;
             data.pointerClick = click;
             data.pointerDrag = GetHandler<IDragHandler>(over);

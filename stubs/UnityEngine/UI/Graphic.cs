@@ -1,4 +1,4 @@
-// Stand-in for uGUI's Graphic, MaskableGraphic, Image, RawImage and Text (holders of what they draw; Text estimates its size).
+// Stand-in for uGUI's Graphic, MaskableGraphic, Image and Text (holders of what they draw; Text estimates its size).
 using System.Text.RegularExpressions;
 
 namespace UnityEngine.UI
@@ -77,12 +77,6 @@ namespace UnityEngine.UI
         public bool preserveAspect { get; set; }
     }
 
-    /// <summary>Draws a texture.</summary>
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture { get; set; }
-    }
-
     /// <summary>Draws a string; its preferred size is a plain estimate from the font size.</summary>
     public class Text : MaskableGraphic
     {
@@ -96,8 +90,6 @@ namespace UnityEngine.UI
             get => _text;
             set => _text = value ?? "";
         }
-
-        public Font font { get; set; }
 
         public int fontSize { get; set; } = 14;
 

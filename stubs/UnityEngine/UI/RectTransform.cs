@@ -8,12 +8,6 @@ namespace UnityEngine
     /// </summary>
     public class RectTransform : Transform
     {
-        public enum Axis
-        {
-            Horizontal,
-            Vertical
-        }
-
         Vector2 _anchorMin = new Vector2(0.5f, 0.5f);
         Vector2 _anchorMax = new Vector2(0.5f, 0.5f);
         Vector2 _pivot = new Vector2(0.5f, 0.5f);
@@ -87,17 +81,6 @@ namespace UnityEngine
                 SyncUp();
                 return LocalRect();
             }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            SyncUp();
-            Vector2 parentSize = ParentSize();
-            if (axis == Axis.Horizontal)
-                _sizeDelta.x = size - parentSize.x * (_anchorMax.x - _anchorMin.x);
-            else
-                _sizeDelta.y = size - parentSize.y * (_anchorMax.y - _anchorMin.y);
-            Refresh();
         }
 
         /// <summary>Bottom-left, top-left, top-right, bottom-right corners in world space.</summary>

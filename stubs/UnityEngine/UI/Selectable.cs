@@ -1,46 +1,15 @@
-// Stand-in for uGUI's Selectable, Button, ColorBlock and InputField (selection, clicks, focus and typed text).
+// Stand-in for uGUI's Selectable, Button and InputField (selection, clicks, focus and typed text).
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    /// <summary>Tint colours of a selectable's states (held, not drawn).</summary>
-    public struct ColorBlock
-    {
-        public Color normalColor { get; set; }
-
-        public Color highlightedColor { get; set; }
-
-        public Color pressedColor { get; set; }
-
-        public Color selectedColor { get; set; }
-
-        public Color disabledColor { get; set; }
-
-        public float colorMultiplier { get; set; }
-
-        public float fadeDuration { get; set; }
-
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = new Color(1f, 1f, 1f, 1f),
-            highlightedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-            pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
-            selectedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-            disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
-            colorMultiplier = 1f,
-            fadeDuration = 0.1f
-        };
-    }
-
     /// <summary>A uGUI control that can be selected; a left press selects it.</summary>
     public class Selectable : MonoBehaviour, IPointerDownHandler
     {
         public bool interactable { get; set; } = true;
 
         public Graphic targetGraphic { get; set; }
-
-        public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
 
         public virtual void Select() => EventSystemHost.SetSelected(gameObject);
 

@@ -35,18 +35,8 @@ namespace FishNet.Managing.Client
         /// <summary>The objects a remote server spawned on this client, by object id.</summary>
         internal Dictionary<int, NetworkObject> Objects { get; } = new Dictionary<int, NetworkObject>();
 
-        private NetworkManager NetworkManager
-        {
-            get
-            {
-                if (_networkManager == null)
-                {
-                    _networkManager = GetComponent<NetworkManager>();
-                }
-
-                return _networkManager;
-            }
-        }
+        private NetworkManager NetworkManager =>
+            _networkManager != null ? _networkManager : _networkManager = GetComponent<NetworkManager>();
 
         /// <summary>Connects to the address and port set on the transport.</summary>
         public bool StartConnection()

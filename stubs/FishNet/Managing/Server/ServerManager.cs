@@ -37,18 +37,8 @@ namespace FishNet.Managing.Server
 
         public ServerObjects Objects { get; } = new ServerObjects();
 
-        private NetworkManager NetworkManager
-        {
-            get
-            {
-                if (_networkManager == null)
-                {
-                    _networkManager = GetComponent<NetworkManager>();
-                }
-
-                return _networkManager;
-            }
-        }
+        private NetworkManager NetworkManager =>
+            _networkManager != null ? _networkManager : _networkManager = GetComponent<NetworkManager>();
 
         public bool StartConnection()
         {
