@@ -450,8 +450,17 @@ public class AutoAttack : MonoBehaviour
 
     private void OnGUI()
     {
-        if (!UseLegacySwingGui) return;
         if (!enabled || Time.timeScale <= 0f) return;
+
+        // Hints draw with the canvas swing bar too, which shows only the weapon and mode.
+        if (!string.IsNullOrEmpty(_hint) && Time.time <= _hintUntil)
+        {
+            GuiUtil.LabelOutlined(
+                new Rect(0, Screen.height * 0.15f, Screen.width, 24f),
+                _hint, 16, TextAnchor.MiddleCenter, new Color(1f, 0.9f, 0.4f), Color.black);
+        }
+
+        if (!UseLegacySwingGui) return;
 
         const float w = 240f;
         const float h = 16f;
@@ -475,13 +484,6 @@ public class AutoAttack : MonoBehaviour
             : modeLabel;
         GuiUtil.LabelOutlined(new Rect(x, y - 20f, w, 18f), label,
             13, TextAnchor.MiddleCenter, Color.white, Color.black);
-
-        if (!string.IsNullOrEmpty(_hint) && Time.time <= _hintUntil)
-        {
-            GuiUtil.LabelOutlined(
-                new Rect(0, Screen.height * 0.15f, Screen.width, 24f),
-                _hint, 16, TextAnchor.MiddleCenter, new Color(1f, 0.9f, 0.4f), Color.black);
-        }
     }
 
     private void ShowHint(string msg)

@@ -862,7 +862,9 @@ public class DpsCombat : MonoBehaviour
 
     private void OnGUI()
     {
-        // This IMGUI drawing is a fallback that is skipped whenever the canvas HUD is active.
+        // Hints draw with the canvas HUD too, which has no place for them; the rest of this IMGUI
+        // drawing is a fallback that is skipped whenever the canvas HUD is active.
+        DrawHint();
         if (HudController.IsCanvasHudActive)
             return;
 
@@ -898,8 +900,11 @@ public class DpsCombat : MonoBehaviour
         }
 
         StatusUi.DrawAuras(new Rect(Screen.width * 0.5f - 160f, Screen.height - 120f, 320f, 18f), gameObject, false);
+    }
 
-        // Hints are hidden while paused, but the cast bar, CC status and auras above still draw.
+    private void DrawHint()
+    {
+        // Hints are hidden while paused, but the cast bar, CC status and auras still draw.
         if (Time.timeScale <= 0f)
             return;
 

@@ -393,7 +393,9 @@ public class HudController : MonoBehaviour
             return;
         }
 
-        if (Pressed(HudProfile.SysEdit))
+        // Left Alt+U, UnitFramesUI's unlock key, does the same, since this HUD takes over its frames.
+        Keyboard kb = Keyboard.current;
+        if (Pressed(HudProfile.SysEdit) || (kb != null && kb.uKey.wasPressedThisFrame && kb.leftAltKey.isPressed))
             SetEditMode(!EditMode);
         if (Pressed(HudProfile.SysChat))
             _chat?.FocusInput();

@@ -52,6 +52,15 @@ public class CombatTests
         var mana = player.GetComponent<ManaResource>();
         var cc = dummy.GetComponent<CrowdControl>();
 
+        // With no target Frostbolt is refused with its message, and nothing is spent.
+        var targeting = player.GetComponent<TargetingSystem>();
+        targeting.ClearTarget();
+        Assert.True(mage.TryActivateFromHud(KeybindManager.Action.DpsBolt));
+        TestGame.Frames(1);
+        Assert.Contains("You have no target.", Hint());
+        Assert.Equal(mana.Max, mana.Current);
+        targeting.SetTarget(dummy);
+
         // Frostbolt: mana goes at the start of the 1.5 s cast, the bolt lands after it.
         Assert.True(mage.TryActivateFromHud(KeybindManager.Action.DpsBolt));
         Assert.True(mage.IsCasting);
@@ -114,6 +123,9 @@ public class CombatTests
         TestGame.Frames(1);
         Assert.Contains("Not enough Warpath.", Hint());
         Assert.Equal(dummy.Max, dummy.Current);
+        Assert.False(player.GetComponent<CombatAbilityBridge>().TryActivate(KeybindManager.Action.HealWand));
+        TestGame.Frames(1);
+        Assert.Contains("Need a wand equipped.", Hint());
 
         // Strike in reach hits, fills Warpath and starts the auto-attack swing timer.
         StandAt(player, dummy, 3f);

@@ -88,16 +88,18 @@ public class HudTests
     }
 
     [Fact]
-    public void AltZ_EditMode_DraggedPanelStaysAfterLogoutAndLogin()
+    public void AltUOrAltZ_EditMode_DraggedFrameStaysAfterLogoutAndLogin()
     {
         HudController hud = EnterHub();
-        Chord("LeftAlt", "Z");
+        Chord("LeftAlt", "U");
         Assert.True(hud.EditMode);
         Assert.Contains("EDIT HUD", TestGame.Screen());
 
-        Drag("chat", "640,360");
-        var chat = (RectTransform)GameObject.Find("chat").transform;
-        Assert.Equal(new Vector2(432f, 260f), chat.anchoredPosition);
+        var frame = (RectTransform)GameObject.Find("frame_target").transform;
+        Vector2 start = frame.anchoredPosition;
+        Drag("frame_target", "640,360");
+        Vector2 moved = frame.anchoredPosition;
+        Assert.NotEqual(start, moved);
         Chord("LeftAlt", "Z");
         Assert.False(hud.EditMode);
 
@@ -108,8 +110,8 @@ public class HudTests
         HudProfile.LoadForCharacter(HudProfile.CharacterId);
         TestGame.Click("Enter World");
         TestGame.Frames(2);
-        chat = (RectTransform)GameObject.Find("chat").transform;
-        Assert.Equal(new Vector2(432f, 260f), chat.anchoredPosition);
+        frame = (RectTransform)GameObject.Find("frame_target").transform;
+        Assert.Equal(moved, frame.anchoredPosition);
     }
 
     [Fact]
