@@ -14,6 +14,7 @@ namespace UnityEngine
     /// Typing: TypeText goes to the TextField with keyboard focus, that is the one named by
     /// GUI.FocusControl, else the one last clicked with the mouse, else the first TextField of the
     /// last frame; in the next frame that field returns its text with the typed text added.
+    /// Backspace: in each frame it is held, the focused field loses its last character.
     /// </summary>
     public static class GUIHost
     {
@@ -33,6 +34,7 @@ namespace UnityEngine
 
         static string s_typeText;
         static GUIRecord s_typeTarget;
+        static bool s_backspace;
 
         static bool s_hasPressedRect;
         static Rect s_pressedRect;
@@ -152,6 +154,7 @@ namespace UnityEngine
             }
             s_eventType = e.type;
             Event.current = e;
+            s_backspace = Keyboard.current[Key.Backspace].isPressed && TypeText("");
         }
 
         internal static void EndOnGUI()
@@ -171,6 +174,7 @@ namespace UnityEngine
             }
             s_typeText = null;
             s_typeTarget = null;
+            s_backspace = false;
             if (s_eventType == EventType.MouseUp)
             {
                 s_hasPressedRect = false;
@@ -249,6 +253,10 @@ namespace UnityEngine
             if (s_typeTarget != null && IsTypeTarget(record))
             {
                 text = (text ?? "") + s_typeText;
+                if (s_backspace && text.Length > 0)
+                {
+                    text = text.Substring(0, text.Length - 1);
+                }
                 if (maxLength > 0 && text.Length > maxLength)
                 {
                     text = text.Substring(0, maxLength);

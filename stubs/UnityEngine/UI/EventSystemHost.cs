@@ -10,7 +10,8 @@ namespace UnityEngine.EventSystems
     /// <summary>
     /// Host API for uGUI. Each frame start it delivers the clicks and drags queued by name, then follows
     /// the Input System mouse: enter/exit on the top-most raycast-target Graphic under it, press, click,
-    /// drag and drop with its buttons, and Enter submits the focused InputField.
+    /// drag and drop with its buttons; Enter submits the focused InputField and each frame Backspace is
+    /// held deletes its last character.
     /// </summary>
     public static class EventSystemHost
     {
@@ -122,6 +123,8 @@ namespace UnityEngine.EventSystems
             Keyboard kb = Keyboard.current;
             if (kb != null && (kb.enterKey.wasPressedThisFrame || kb.numpadEnterKey.wasPressedThisFrame))
                 Submit();
+            if (kb != null && kb[Key.Backspace].isPressed && FocusedField() is InputField field && field.text.Length > 0)
+                field.text = field.text.Substring(0, field.text.Length - 1);
         }
 
         // ---- selection and focus ----
