@@ -178,8 +178,8 @@ public class HealerAI : MonoBehaviour
         foreach (TeamMember tm in Object.FindObjectsByType<TeamMember>())
         {
             if (tm.team != team) continue;
-            // Only a Player-role member of the same team is followed; the first one found wins.
-            if (tm.role != ClassRole.Player) continue;
+            // Only the player of the same team (Player role or PlayerMove) is followed; the first one found wins.
+            if (tm.role != ClassRole.Player && tm.GetComponent<PlayerMove>() == null) continue;
             if (tm.gameObject == gameObject) continue;
             _followTarget = tm.transform;
             return;
@@ -420,7 +420,7 @@ public class HealerAI : MonoBehaviour
             else if (h.Normalized <= 0.65f)
                 score += 20f;
 
-            if (tm.role == ClassRole.Player)
+            if (tm.role == ClassRole.Player || tm.GetComponent<PlayerMove>() != null)
                 score += 8f;
             if (RecentlyDamaged(h))
                 score += 12f;

@@ -102,6 +102,20 @@ public class ArenaTests
     }
 
     [Fact]
+    public void AllyHealer_FollowsThePlayer()
+    {
+        GameObject player = EnterArena();
+        Transform healer = GameObject.Find("Healer").transform;
+        Teleport(player, new Vector3(15f, 0f, 3f));
+        player.transform.rotation = Quaternion.identity;
+        Assert.True(Vector3.Distance(player.transform.position, healer.position) > 20f);
+
+        TestGame.Seconds(5f);
+        // It keeps to its slot behind the player: 5.5 back, 2.4 aside.
+        Assert.InRange(Vector3.Distance(player.transform.position, healer.position), 5f, 7f);
+    }
+
+    [Fact]
     public void DeathSpectates_WipeIsDefeat_AndTheRatingIsAppliedOnce()
     {
         GameObject player = EnterArena();
