@@ -31,6 +31,9 @@ public class NetworkPlayerController : NetworkBehaviour
 
     public float DuelCountdownEnd => _duelCountdownEnd.Value;
 
+    /// <summary>Seconds on the network tick, the clock the server and its clients share for the duel times.</summary>
+    private float NetTime => (float)(TimeManager.Tick * TimeManager.TickDelta);
+
     private void BindSocialSyncHandlers()
     {
         _partyId.OnChange += OnPartyIdChanged;
@@ -443,7 +446,7 @@ public class NetworkPlayerController : NetworkBehaviour
         }
 
         Vector3 flag = (challenger.transform.position + transform.position) * 0.5f;
-        float countdownEnd = Time.time + 3f;
+        float countdownEnd = NetTime + 3f;
 
         BeginDuelSide(challenger, Owner.ClientId, flag, countdownEnd);
         BeginDuelSide(this, challengerClientId, flag, countdownEnd);
@@ -500,7 +503,7 @@ public class NetworkPlayerController : NetworkBehaviour
         }
 
         if (DuelState == PlayerDuel.DuelState.Countdown
-            && Time.time >= _duelCountdownEnd.Value)
+            && NetTime >= _duelCountdownEnd.Value)
         {
             _duelState.Value = (byte)PlayerDuel.DuelState.Active;
             other._duelState.Value = (byte)PlayerDuel.DuelState.Active;
@@ -543,9 +546,9 @@ public class NetworkPlayerController : NetworkBehaviour
             return;
 
         if (p._duelForfeitDeadline.Value <= 0f)
-            p._duelForfeitDeadline.Value = Time.time + 10f;
+            p._duelForfeitDeadline.Value = NetTime + 10f;
 
-        if (Time.time >= p._duelForfeitDeadline.Value)
+        if (NetTime >= p._duelForfeitDeadline.Value)
             p.EndDuelServer("out of bounds");
     }
 
@@ -557,7 +560,7 @@ public class NetworkPlayerController : NetworkBehaviour
         if (DuelState == PlayerDuel.DuelState.Countdown)
         {
             PlayerDuel.LocalCountdownSecondsLeft =
-                Mathf.Max(0f, _duelCountdownEnd.Value - Time.time);
+                Mathf.Max(0f, _duelCountdownEnd.Value - NetTime);
         }
         else
             PlayerDuel.LocalCountdownSecondsLeft = 0f;
@@ -565,7 +568,7 @@ public class NetworkPlayerController : NetworkBehaviour
         if (_duelForfeitDeadline.Value > 0.01f)
         {
             PlayerDuel.LocalForfeitSecondsLeft =
-                Mathf.Max(0f, _duelForfeitDeadline.Value - Time.time);
+                Mathf.Max(0f, _duelForfeitDeadline.Value - NetTime);
         }
         else
             PlayerDuel.LocalForfeitSecondsLeft = 0f;

@@ -148,8 +148,9 @@ public class NetworkTests : IClassFixture<NetworkWorld>
         _world.Ann.Chat("/duel");
         _world.Bo.Until("HeroAnn daagt je uit tot een duel");
         _world.Bo.Send("key Y");
-        // The countdown's start is in the chat log; its 3 s label can be missed by a slow poll.
+        // The countdown's start is in the chat log; the label counts it down on the server's clock.
         _world.Ann.Until("start in 3s!");
+        Assert.InRange(int.Parse(Regex.Match(_world.Bo.Until("DUEL \\d+"), "DUEL (\\d+)").Groups[1].Value), 1, 3);
         Assert.Matches("^DuelFlag at \\(-55\\.00, ", _world.Bo.Where("DuelFlag"));
         _world.Bo.Until("Duel — FIGHT!");
 

@@ -87,8 +87,8 @@ public sealed class PlayerProcess : IDisposable
         return Since(mark);
     }
 
-    /// <summary>Waits until the screen shows pattern; fails with the last screen.</summary>
-    public void Until(string pattern, double seconds = 15)
+    /// <summary>Waits until the screen shows pattern and returns that screen; fails with the last screen.</summary>
+    public string Until(string pattern, double seconds = 15)
     {
         var clock = Stopwatch.StartNew();
         string screen = "";
@@ -96,10 +96,11 @@ public sealed class PlayerProcess : IDisposable
         {
             screen = Screen();
             if (Regex.IsMatch(screen, pattern))
-                return;
+                return screen;
             Thread.Sleep(100);
         }
         Assert.Fail($"screen never showed /{pattern}/ within {seconds}s; last screen:\n{screen}");
+        return null;
     }
 
     /// <summary>Enter opens the chat, the text is typed (again, if the field had no focus yet), Enter sends it.</summary>
