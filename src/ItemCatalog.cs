@@ -289,7 +289,7 @@ public static class ItemCatalog
             return ItemDef.Clone(NoviceHolyWand);
         }
 
-        if (c == PlayerClass.Warlock)
+        if (c == PlayerClass.Mage || c == PlayerClass.Warlock)
         {
             return ItemDef.Clone(NoviceFrostWand);
         }

@@ -51,6 +51,7 @@ public class CombatTests
         var mage = player.GetComponent<DpsCombat>();
         var mana = player.GetComponent<ManaResource>();
         var cc = dummy.GetComponent<CrowdControl>();
+        Assert.Equal(ItemCatalog.NoviceFrostWand.id, player.GetComponent<Equipment>().Get(EquipSlot.Wand).id);
 
         // With no target Frostbolt is refused with its message, and nothing is spent.
         var targeting = player.GetComponent<TargetingSystem>();
