@@ -30,8 +30,8 @@ namespace FishNet.Managing
         /// <summary>Owner's client id (spawn).</summary>
         public int Owner = -1;
 
-        /// <summary>Server tick (welcome).</summary>
-        public uint Tick;
+        /// <summary>The server's start, its tick 0: UTC in DateTime ticks (welcome).</summary>
+        public long Start;
 
         /// <summary>Index of the NetworkBehaviour on its object (sync, rpc).</summary>
         public int Behaviour;

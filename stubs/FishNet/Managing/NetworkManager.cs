@@ -93,7 +93,7 @@ namespace FishNet.Managing
 
             if (IsServerStarted || IsClientStarted)
             {
-                TimeManager.AdvanceTime(Time.unscaledDeltaTime);
+                TimeManager.AdvanceTime();
             }
         }
 

@@ -195,7 +195,7 @@ namespace FishNet.Managing.Client
             {
                 case NetMessage.Welcome:
                     Connection = new NetworkConnection(NetworkManager, message.Id);
-                    NetworkManager.TimeManager.SetTick(message.Tick);
+                    NetworkManager.TimeManager.SetStart(message.Start);
                     _state = LocalConnectionState.Started;
                     OnClientConnectionState?.Invoke(new ClientConnectionStateArgs(LocalConnectionState.Started));
                     break;

@@ -285,7 +285,7 @@ namespace FishNet.Managing.Server
         }
 
         /// <summary>
-        /// A client connected or left. A remote client is told its id, the server's tick, the
+        /// A client connected or left. A remote client is told its id, the server's start (tick 0), the
         /// global scenes and every spawned object; a leaving client's objects are despawned.
         /// </summary>
         internal void HandleRemoteConnectionState(RemoteConnectionStateArgs args)
@@ -295,7 +295,7 @@ namespace FishNet.Managing.Server
             {
                 connection = new NetworkConnection(NetworkManager, args.ConnectionId);
                 Clients[args.ConnectionId] = connection;
-                Send(connection, new NetMessage { Kind = NetMessage.Welcome, Id = args.ConnectionId, Tick = NetworkManager.TimeManager.Tick });
+                Send(connection, new NetMessage { Kind = NetMessage.Welcome, Id = args.ConnectionId, Start = NetworkManager.TimeManager.StartUtcTicks });
                 NetMessage scenes = NetworkManager.SceneManager.GlobalScenesMessage();
                 if (scenes != null)
                 {

@@ -4,12 +4,17 @@ using UnityEngine;
 
 namespace FishNet.Managing.Timing
 {
-    /// <summary>Counts ticks at a fixed rate while the server or client runs.</summary>
+    /// <summary>
+    /// Counts ticks at a fixed rate in real time while the server or client runs: a server from its
+    /// start, a remote client from the server's start (one machine, one clock), so both name the
+    /// same moment alike.
+    /// </summary>
     public sealed class TimeManager : MonoBehaviour
     {
         private const ushort TickRate = 30;
 
-        private double _elapsed;
+        /// <summary>The server's start (UTC, DateTime ticks): tick 0; 0 until the network first runs.</summary>
+        internal long StartUtcTicks { get; private set; }
 
         /// <summary>The server's tick (on a client, its estimate of it).</summary>
         public uint Tick { get; private set; }
@@ -31,24 +36,23 @@ namespace FishNet.Managing.Timing
             return (uint)Math.Ceiling(time / TickDelta);
         }
 
-        /// <summary>A remote client starts counting from the server's tick, so both name the same moment alike.</summary>
-        internal void SetTick(uint tick)
+        /// <summary>A remote client counts from the server's start.</summary>
+        internal void SetStart(long startUtcTicks)
         {
-            Tick = tick;
-            LocalTick = tick;
-            _elapsed = 0d;
+            StartUtcTicks = startUtcTicks;
+            AdvanceTime();
         }
 
         /// <summary>Called by the NetworkManager each frame while the network runs.</summary>
-        internal void AdvanceTime(double deltaTime)
+        internal void AdvanceTime()
         {
-            _elapsed += deltaTime;
-            while (_elapsed >= TickDelta)
+            long now = DateTime.UtcNow.Ticks;
+            if (StartUtcTicks == 0)
             {
-                _elapsed -= TickDelta;
-                Tick++;
-                LocalTick++;
+                StartUtcTicks = now;
             }
+            Tick = (uint)((now - StartUtcTicks) / (TimeSpan.TicksPerSecond / TickRate));
+            LocalTick = Tick;
         }
     }
 }
