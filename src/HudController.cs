@@ -17,12 +17,18 @@ public class HudController : MonoBehaviour
 {
     const float FrameWidth = 220f;
     const float RowHeight = 24f;
+    const float ResHeight = 12f;
 
-    /// <summary>One unit row of a frame panel: a button with the unit's name and HP over its HP fill.</summary>
+    /// <summary>
+    /// One unit row of a frame panel: a button with the unit's name and HP over its HP fill, and in
+    /// frames with a resource bar, the unit's class resource under it.
+    /// </summary>
     private class UnitRow
     {
         public Text Label;
         public Image Fill;
+        public Text ResLabel;
+        public Image ResFill;
         public Health Unit;
     }
 
@@ -179,14 +185,16 @@ public class HudController : MonoBehaviour
                 return true;
             case "frame_player":
             case "frame_target":
+                BuildFrame(panel, 1, true);
+                return true;
             case "frame_focus":
-                BuildFrame(panel, 1);
+                BuildFrame(panel, 1, false);
                 return true;
             case "frame_party":
-                BuildFrame(panel, 4);
+                BuildFrame(panel, 4, true);
                 return true;
             case "frame_enemies":
-                BuildFrame(panel, 5);
+                BuildFrame(panel, 5, true);
                 return true;
             case "castbar":
                 panel.sizeDelta = new Vector2(240f, 22f);
@@ -214,30 +222,53 @@ public class HudController : MonoBehaviour
         rt.anchoredPosition = new Vector2(index * 96f, 0f);
     }
 
-    /// <summary>A frame panel of rows, each a button named "Unit" (one row) or "Unit_i".</summary>
-    private void BuildFrame(RectTransform panel, int rows)
+    /// <summary>
+    /// A frame panel of rows, each a button named "Unit" (one row) or "Unit_i"; with resource, under
+    /// each a bar "ResBar" labelled "Res" (same suffix) for the unit's mana or Warpath, where
+    /// UnitFramesUI drew the mana bar.
+    /// </summary>
+    private void BuildFrame(RectTransform panel, int rows, bool resource)
     {
         HudTheme t = HudTheme.Current;
-        panel.sizeDelta = new Vector2(FrameWidth, rows * (RowHeight + 4f) + 4f);
+        float pitch = RowHeight + 4f + (resource ? ResHeight + 2f : 0f);
+        panel.sizeDelta = new Vector2(FrameWidth, rows * pitch + 4f);
         var list = new List<UnitRow>();
         for (int i = 0; i < rows; i++)
         {
             var row = new UnitRow();
-            Button b = HudUi.Button(panel, rows == 1 ? "Unit" : "Unit_" + i, "", t.panelBg, () => OnFrameClicked(row));
+            string suffix = rows == 1 ? "" : "_" + i;
+            float y = -4f - i * pitch;
+            Button b = HudUi.Button(panel, "Unit" + suffix, "", t.panelBg, () => OnFrameClicked(row));
             RectTransform rt = b.GetComponent<RectTransform>();
-            rt.anchorMin = new Vector2(0f, 1f);
-            rt.anchorMax = Vector2.one;
-            rt.pivot = new Vector2(0.5f, 1f);
-            rt.sizeDelta = new Vector2(-8f, RowHeight);
-            rt.anchoredPosition = new Vector2(0f, -4f - i * (RowHeight + 4f));
+            PlaceRow(rt, y, RowHeight);
             row.Fill = HudUi.Image(rt, "Hp", new Color(0.2f, 0.78f, 0.28f, 0.9f));
             row.Fill.type = Image.Type.Filled;
             row.Fill.fillMethod = Image.FillMethod.Horizontal;
             row.Fill.transform.SetAsFirstSibling();
             row.Label = b.GetComponentInChildren<Text>();
+            if (resource)
+            {
+                Image bar = HudUi.Image(panel, "ResBar" + suffix, t.barBg);
+                PlaceRow(bar.rectTransform, y - RowHeight - 2f, ResHeight);
+                row.ResFill = HudUi.Image(bar.rectTransform, "Fill", Color.white);
+                row.ResFill.type = Image.Type.Filled;
+                row.ResFill.fillMethod = Image.FillMethod.Horizontal;
+                row.ResLabel = HudUi.Text(panel, "Res" + suffix, "", 10, t.textPrimary, TextAnchor.MiddleCenter, false);
+                PlaceRow(row.ResLabel.rectTransform, y - RowHeight - 2f, ResHeight);
+            }
             list.Add(row);
         }
         _frames[panel.name] = list;
+    }
+
+    /// <summary>Spans the panel's width less 4 each side, height tall, its top y below the panel's top.</summary>
+    private static void PlaceRow(RectTransform rt, float y, float height)
+    {
+        rt.anchorMin = new Vector2(0f, 1f);
+        rt.anchorMax = Vector2.one;
+        rt.pivot = new Vector2(0.5f, 1f);
+        rt.sizeDelta = new Vector2(-8f, height);
+        rt.anchoredPosition = new Vector2(0f, y);
     }
 
     /// <summary>A click on a frame targets its unit, as UnitFramesUI does; in edit mode the mouse moves panels.</summary>
@@ -528,6 +559,18 @@ public class HudController : MonoBehaviour
             GameObject go = row.Label.transform.parent.gameObject;
             if (go.activeSelf != show)
                 go.SetActive(show);
+            ISecondaryResource res = row.Unit != null && row.ResLabel != null ? ClassResourceOf(row.Unit) : null;
+            if (row.ResLabel != null && row.ResLabel.gameObject.activeSelf != (res != null))
+            {
+                row.ResLabel.gameObject.SetActive(res != null);
+                row.ResFill.transform.parent.gameObject.SetActive(res != null);
+            }
+            if (res != null)
+            {
+                row.ResFill.color = res.FillColor;
+                row.ResFill.fillAmount = res.Normalized;
+                row.ResLabel.text = $"{res.DisplayName} {res.Current:0}/{res.Max:0}";
+            }
             if (row.Unit == null)
             {
                 row.Label.text = empty;
@@ -539,5 +582,14 @@ public class HudController : MonoBehaviour
             row.Label.text = $"{name}  {row.Unit.Current:0}/{row.Unit.Max:0}";
             row.Fill.fillAmount = row.Unit.Normalized;
         }
+    }
+
+    /// <summary>The unit's enabled class resource (ClassLoadout turns the unused one off), or null.</summary>
+    private static ISecondaryResource ClassResourceOf(Health unit)
+    {
+        foreach (ISecondaryResource r in unit.GetComponents<ISecondaryResource>())
+            if (r is Behaviour b && b.enabled)
+                return r;
+        return null;
     }
 }

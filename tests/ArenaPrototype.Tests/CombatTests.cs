@@ -178,8 +178,9 @@ public class CombatTests
         Assert.True(priest.TryActivateFromHud(KeybindManager.Action.HealRenew));
         Assert.True(player.GetComponent<HotBuff>().IsActive);
 
-        // Flash Heal on the friendly Quartermaster: a 1.5 s cast, the heal when it ends.
-        ClickOn(friend);
+        // Flash Heal on the friendly Quartermaster, picked on its party frame row: a 1.5 s cast, the heal when it ends.
+        Assert.True(UnityEngine.EventSystems.EventSystemHost.Click("frame_party/Unit_1"));
+        TestGame.Frames(2);
         Assert.Same(friend, player.GetComponent<TargetingSystem>().CurrentTarget);
         Wait(1.6f);
         Assert.True(priest.TryActivateFromHud(KeybindManager.Action.HealFlash));

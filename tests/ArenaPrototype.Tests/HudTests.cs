@@ -144,11 +144,14 @@ public class HudTests
         Assert.Contains("— Attack\"", TestGame.Screen());
 
         Assert.Contains("frame_player/Unit \"HeroAria  150/150\"", TestGame.Screen());
+        Assert.Contains("frame_player/Res \"Mana 100/100\"", TestGame.Screen());
         Ui("frame_enemies/Unit_0");
         Assert.Contains("frame_target/Unit \"Training Dummy", TestGame.Screen());
+        Assert.DoesNotContain("frame_target/Res", TestGame.Screen());
 
         TestGame.Key("1");
         Assert.Contains("castbar/Label \"Casting", TestGame.Screen());
+        Assert.Contains("frame_player/Res \"Mana 86/100\"", TestGame.Screen());
 
         TestGame.Key("Enter");
         TestGame.Type("/y");
