@@ -41,16 +41,16 @@ public class ClassLoadout : MonoBehaviour
         CurrentClass = playerClass;
         IsArenaMode = arenaMode;
 
-        _dps = GetComponent<DpsCombat>() ?? gameObject.AddComponent<DpsCombat>();
-        _melee = GetComponent<MeleeCombat>() ?? gameObject.AddComponent<MeleeCombat>();
-        _healer = GetComponent<HealerCombat>() ?? gameObject.AddComponent<HealerCombat>();
+        _dps = TryGetComponent(out DpsCombat dps) ? dps : gameObject.AddComponent<DpsCombat>();
+        _melee = TryGetComponent(out MeleeCombat melee) ? melee : gameObject.AddComponent<MeleeCombat>();
+        _healer = TryGetComponent(out HealerCombat healer) ? healer : gameObject.AddComponent<HealerCombat>();
         // TargetingSystem is never added here, only enabled when already present.
         _targeting = GetComponent<TargetingSystem>();
-        _spellUi = GetComponent<SpellUI>() ?? gameObject.AddComponent<SpellUI>();
-        _frames = GetComponent<UnitFramesUI>() ?? gameObject.AddComponent<UnitFramesUI>();
-        _death = GetComponent<PlayerDeath>() ?? gameObject.AddComponent<PlayerDeath>();
-        _round = GetComponent<RoundManager>() ?? gameObject.AddComponent<RoundManager>();
-        _restart = GetComponent<GameRestart>() ?? gameObject.AddComponent<GameRestart>();
+        _spellUi = TryGetComponent(out SpellUI spellUi) ? spellUi : gameObject.AddComponent<SpellUI>();
+        _frames = TryGetComponent(out UnitFramesUI frames) ? frames : gameObject.AddComponent<UnitFramesUI>();
+        _death = TryGetComponent(out PlayerDeath death) ? death : gameObject.AddComponent<PlayerDeath>();
+        _round = TryGetComponent(out RoundManager round) ? round : gameObject.AddComponent<RoundManager>();
+        _restart = TryGetComponent(out GameRestart restart) ? restart : gameObject.AddComponent<GameRestart>();
         if (GetComponent<OptionsMenu>() == null)
         {
             gameObject.AddComponent<OptionsMenu>();
@@ -61,7 +61,7 @@ public class ClassLoadout : MonoBehaviour
             gameObject.AddComponent<VendorUI>();
         }
 
-        Equipment equipment = GetComponent<Equipment>() ?? gameObject.AddComponent<Equipment>();
+        Equipment equipment = TryGetComponent(out Equipment eq) ? eq : gameObject.AddComponent<Equipment>();
         // The starter gear is set before WeaponVisual is added or refreshed so the weapon shown
         // matches the class.
         equipment.EnsureStarterLoadout(playerClass);
@@ -80,10 +80,10 @@ public class ClassLoadout : MonoBehaviour
             gameObject.AddComponent<CombatPresence>();
         }
 
-        CharacterStats characterStats = GetComponent<CharacterStats>() ?? gameObject.AddComponent<CharacterStats>();
+        CharacterStats characterStats = TryGetComponent(out CharacterStats stats) ? stats : gameObject.AddComponent<CharacterStats>();
         characterStats.ApplyClassDefaults(playerClass);
 
-        AutoAttack autoAttack = GetComponent<AutoAttack>() ?? gameObject.AddComponent<AutoAttack>();
+        AutoAttack autoAttack = TryGetComponent(out AutoAttack aa) ? aa : gameObject.AddComponent<AutoAttack>();
         autoAttack.enabled = true;
         if (GetComponent<TargetMarker>() == null)
         {
@@ -94,7 +94,7 @@ public class ClassLoadout : MonoBehaviour
             gameObject.AddComponent<PlayerEscapeCancel>();
         }
 
-        (GetComponent<CharacterSheetUI>() ?? gameObject.AddComponent<CharacterSheetUI>()).enabled = !arenaMode;
+        (TryGetComponent(out CharacterSheetUI sheet) ? sheet : gameObject.AddComponent<CharacterSheetUI>()).enabled = !arenaMode;
 
         bool isDps = playerClass == PlayerClass.Dps;
         bool isMelee = playerClass == PlayerClass.Melee;

@@ -73,7 +73,7 @@ public class CrowdControl : MonoBehaviour
     {
         EnsureVfx();
         float applied;
-        var dr = GetComponent<DiminishingReturns>() ?? gameObject.AddComponent<DiminishingReturns>();
+        var dr = TryGetComponent(out DiminishingReturns d) ? d : gameObject.AddComponent<DiminishingReturns>();
         // Diminishing returns can shorten the duration; results of 0.05 seconds or less are
         // rejected as immune.
         if (!dr.TryApplyCc(baseDuration, out applied) || applied <= 0.05f) return false;
@@ -91,7 +91,7 @@ public class CrowdControl : MonoBehaviour
         if (IsPolymorphed || IsStunned) return false;
         EnsureVfx();
         float applied;
-        var dr = GetComponent<DiminishingReturns>() ?? gameObject.AddComponent<DiminishingReturns>();
+        var dr = TryGetComponent(out DiminishingReturns d) ? d : gameObject.AddComponent<DiminishingReturns>();
         if (!dr.TryApplyCc(baseDuration, out applied) || applied <= 0.05f) return false;
         _rootUntil = Time.time + applied;
         return true;
@@ -102,7 +102,7 @@ public class CrowdControl : MonoBehaviour
         if (IsPolymorphed) return false;
         EnsureVfx();
         float applied;
-        var dr = GetComponent<DiminishingReturns>() ?? gameObject.AddComponent<DiminishingReturns>();
+        var dr = TryGetComponent(out DiminishingReturns d) ? d : gameObject.AddComponent<DiminishingReturns>();
         if (!dr.TryApplyCc(baseDuration, out applied) || applied <= 0.05f) return false;
         _stunUntil = Time.time + applied;
         // A stun replaces a running root; an active polymorph blocks the stun.

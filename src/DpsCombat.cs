@@ -242,7 +242,7 @@ public class DpsCombat : MonoBehaviour
         ClearCastOrb();
         // A SchoolLock is added on demand, because LockSchool must always have a component to act
         // on.
-        var locks = GetComponent<SchoolLock>() ?? gameObject.AddComponent<SchoolLock>();
+        var locks = TryGetComponent(out SchoolLock sl) ? sl : gameObject.AddComponent<SchoolLock>();
         locks.LockSchool(school, lockSeconds);
         return true;
     }
@@ -654,7 +654,7 @@ public class DpsCombat : MonoBehaviour
             return;
         }
 
-        var targetLocks = target.GetComponent<SchoolLock>() ?? target.gameObject.AddComponent<SchoolLock>();
+        var targetLocks = target.TryGetComponent(out SchoolLock sl) ? sl : target.gameObject.AddComponent<SchoolLock>();
         targetLocks.LockSchool(school, schoolLockDuration);
         CombatPresence.HostileBetween(gameObject, target.gameObject);
         ShowHint($"Interrupted! {school} locked {schoolLockDuration:0.#}s");
@@ -733,7 +733,7 @@ public class DpsCombat : MonoBehaviour
             if (novaDamage > 0f)
                 h.TakeDamage(novaDamage, gameObject);
 
-            var cc = mem.GetComponent<CrowdControl>() ?? mem.gameObject.AddComponent<CrowdControl>();
+            var cc = mem.TryGetComponent(out CrowdControl c) ? c : mem.gameObject.AddComponent<CrowdControl>();
             // Only successful roots are counted. A count of 0 can mean that every unit in range
             // was DR-immune.
             if (cc.TryApplyRoot(novaRootDuration))

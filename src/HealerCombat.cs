@@ -123,7 +123,7 @@ public class HealerCombat : MonoBehaviour
         _castTarget = null;
         ShowHint("Kicked!");
         ClearCastOrb();
-        var locks = GetComponent<SchoolLock>() ?? gameObject.AddComponent<SchoolLock>();
+        var locks = TryGetComponent(out SchoolLock sl) ? sl : gameObject.AddComponent<SchoolLock>();
         locks.LockSchool(school, lockSeconds);
         return true;
     }
@@ -352,7 +352,7 @@ public class HealerCombat : MonoBehaviour
             return;
 
         // Like Polymorph, a target immune through DR is refused before any mana is spent.
-        var dr = target.GetComponent<DiminishingReturns>() ?? target.gameObject.AddComponent<DiminishingReturns>();
+        var dr = target.TryGetComponent(out DiminishingReturns d) ? d : target.gameObject.AddComponent<DiminishingReturns>();
         if (dr.IsImmune)
         {
             ShowHint("Target is immune to CC (DR).");
@@ -362,7 +362,7 @@ public class HealerCombat : MonoBehaviour
         if (!SpendMana(stunManaCost))
             return;
 
-        var cc = target.GetComponent<CrowdControl>() ?? target.gameObject.AddComponent<CrowdControl>();
+        var cc = target.TryGetComponent(out CrowdControl c) ? c : target.gameObject.AddComponent<CrowdControl>();
         if (!cc.TryApplyStun(stunDuration))
         {
             mana?.Refund(stunManaCost);
@@ -389,7 +389,7 @@ public class HealerCombat : MonoBehaviour
         TriggerGcd();
         _nextRenewTime = Time.time + renewCooldown;
         // Renew does not stack: casting it again replaces the running one.
-        var hot = target.GetComponent<HotBuff>() ?? target.gameObject.AddComponent<HotBuff>();
+        var hot = target.TryGetComponent(out HotBuff h) ? h : target.gameObject.AddComponent<HotBuff>();
         hot.ApplyRenew(renewHealPerTick, renewTickInterval, renewDuration, gameObject);
         SpellVfx.Burst(target.transform.position + Vector3.up * 1.5f, new Color(0.45f, 1f, 0.55f), 6, 0.3f);
         ShowHint(target.gameObject == gameObject ? "Renew on you" : "Renew");

@@ -71,7 +71,7 @@ public class HubTownNpc : MonoBehaviour
         // Guarantees a home position even if this runs before Build.
         if (!_homeCaptured) CaptureHome();
 
-        TeamMember tm = GetComponent<TeamMember>() ?? gameObject.AddComponent<TeamMember>();
+        TeamMember tm = TryGetComponent(out TeamMember member) ? member : gameObject.AddComponent<TeamMember>();
         tm.team = TeamId.Ally;
         tm.role = ClassRole.Dps;
         if (!string.IsNullOrEmpty(displayName)) tm.displayName = displayName;
@@ -80,7 +80,7 @@ public class HubTownNpc : MonoBehaviour
         if (GetComponent<SchoolLock>() == null) gameObject.AddComponent<SchoolLock>();
         if (GetComponent<DiminishingReturns>() == null) gameObject.AddComponent<DiminishingReturns>();
 
-        _health = GetComponent<Health>() ?? gameObject.AddComponent<Health>();
+        _health = TryGetComponent(out Health h) ? h : gameObject.AddComponent<Health>();
         // The object must survive death so Update can respawn it.
         _health.SetDestroyOnDeath(false);
         // The second argument is false while dead, so re-binding a dead NPC does not bring it back

@@ -418,7 +418,7 @@ public class MeleeCombat : MonoBehaviour
         _nextHam = Time.time + hamstringCooldown;
         PulseWeaponAttack();
         // Adds CrowdControl on demand so targets without one can still be slowed or rooted.
-        CrowdControl cc = target.GetComponent<CrowdControl>() ?? target.gameObject.AddComponent<CrowdControl>();
+        CrowdControl cc = target.TryGetComponent(out CrowdControl c) ? c : target.gameObject.AddComponent<CrowdControl>();
         cc.ApplySnare(hamstringFactor, hamstringDuration);
         string rootLine = "Hamstring — 50% slow";
         // Root roll happens only after the snare landed; TryApplyRoot false means diminishing
@@ -622,7 +622,7 @@ public class MeleeCombat : MonoBehaviour
             return;
         }
 
-        SchoolLock schools = target.GetComponent<SchoolLock>() ?? target.gameObject.AddComponent<SchoolLock>();
+        SchoolLock schools = target.TryGetComponent(out SchoolLock sl) ? sl : target.gameObject.AddComponent<SchoolLock>();
         schools.LockSchool(school, schoolLockDuration);
         CombatPresence.HostileBetween(gameObject, target.gameObject);
         PulseWeaponAttack();
@@ -643,7 +643,7 @@ public class MeleeCombat : MonoBehaviour
 
         // Stun checks diminishing returns before GCD and cooldown, but the resource is already
         // spent when it fails.
-        CrowdControl cc = target.GetComponent<CrowdControl>() ?? target.gameObject.AddComponent<CrowdControl>();
+        CrowdControl cc = target.TryGetComponent(out CrowdControl c) ? c : target.gameObject.AddComponent<CrowdControl>();
         if (!cc.TryApplyStun(stunDuration))
         {
             ShowHint("Target immune to stun (DR).");

@@ -14,8 +14,7 @@ public class PlayerDeath : MonoBehaviour
 
     private void Awake()
     {
-        var health = GetComponent<Health>()
-                     ?? gameObject.AddComponent<Health>();
+        var health = TryGetComponent(out Health h) ? h : gameObject.AddComponent<Health>();
         // The unit must survive death so it can spectate and be reset in place; destroying it
         // would leave no object to revive next round.
         health.SetDestroyOnDeath(false);

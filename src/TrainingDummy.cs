@@ -136,7 +136,7 @@ public class TrainingDummy : MonoBehaviour
 
     private void EnsureCombatBits()
     {
-        TeamMember tm = GetComponent<TeamMember>() ?? gameObject.AddComponent<TeamMember>();
+        TeamMember tm = TryGetComponent(out TeamMember member) ? member : gameObject.AddComponent<TeamMember>();
         tm.team = TeamId.Enemy;
         tm.role = ClassRole.Dps;
         tm.displayName = "Training Dummy";
@@ -148,7 +148,7 @@ public class TrainingDummy : MonoBehaviour
         if (GetComponent<DiminishingReturns>() == null)
             gameObject.AddComponent<DiminishingReturns>();
 
-        _health = GetComponent<Health>() ?? gameObject.AddComponent<Health>();
+        _health = TryGetComponent(out Health h) ? h : gameObject.AddComponent<Health>();
         _health.SetDestroyOnDeath(false);
         _health.SetMaxHp(maxHp, instantBar: true);
         // Removing the handler before adding it keeps it subscribed only once when this runs again

@@ -29,7 +29,7 @@ public class WarpathResource : MonoBehaviour, ISecondaryResource
     private void Awake()
     {
         // Adds CombatPresence when absent so decay always has a combat state to read.
-        _combat = GetComponent<CombatPresence>() ?? gameObject.AddComponent<CombatPresence>();
+        _combat = TryGetComponent(out CombatPresence presence) ? presence : gameObject.AddComponent<CombatPresence>();
         _value = 0f;
     }
 
