@@ -204,6 +204,7 @@ public class ClassLoadout : MonoBehaviour
                 warpath = gameObject.AddComponent<WarpathResource>();
             }
 
+            warpath.enabled = true;
             warpath.Configure(100f, true);
             if (mana != null)
             {

@@ -215,6 +215,18 @@ public class CombatTests
         Assert.True(priest.IsCasting);
     }
 
+    [Fact]
+    public void Loadout_SwitchedBackToWarrior_HasWarpathAgain()
+    {
+        GameObject player = EnterHub("Warrior", out _);
+        var loadout = player.GetComponent<ClassLoadout>();
+        loadout.Apply(PlayerClass.Dps, false);
+        loadout.Apply(PlayerClass.Melee, false);
+        TestGame.Frames(2);
+        Assert.True(player.GetComponent<WarpathResource>().enabled);
+        Assert.Contains("Warpath", TestGame.Screen());
+    }
+
     /// <summary>A caster enemy built as ArenaBuilder builds one, a few yards in front of the player.</summary>
     static EnemyAI SpawnEnemy(GameObject player, float distance)
     {
