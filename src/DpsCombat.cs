@@ -268,15 +268,19 @@ public class DpsCombat : MonoBehaviour
             return;
 
         var cc = GetComponent<CrowdControl>();
-        // While polymorphed, the player's own cast is dropped without a refund or a hint, and the
-        // orb is not cleared here. All input is ignored until the polymorph ends.
+        // While polymorphed, the player's own cast and its orb are dropped without a refund or a
+        // hint, and only the trinket answers, since breaking the polymorph is what it is for.
         if (cc != null && cc.IsPolymorphed)
         {
             if (_castKind != CastKind.None)
             {
                 _castKind = CastKind.None;
                 _castTarget = null;
+                ClearCastOrb();
             }
+            if (!HudController.OwnsAbilityHotkeys && KeybindManager.Pressed(KeybindManager.Action.DpsTrinket)
+                && Time.time >= _nextTrinketTime)
+                UseTrinket();
             return;
         }
 
@@ -337,8 +341,12 @@ public class DpsCombat : MonoBehaviour
             return false;
 
         // HUD activation mirrors the keyboard path, but it refuses while a cast is in progress. A
-        // button press therefore cannot cancel or overlap a cast.
+        // button press therefore cannot cancel or overlap a cast, and under polymorph only the
+        // trinket works.
         if (_castKind != CastKind.None)
+            return false;
+        var cc = GetComponent<CrowdControl>();
+        if (cc != null && cc.IsPolymorphed && action != KeybindManager.Action.DpsTrinket)
             return false;
 
         switch (action)

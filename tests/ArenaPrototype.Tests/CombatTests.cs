@@ -109,6 +109,23 @@ public class CombatTests
     }
 
     [Fact]
+    public void PolymorphedMage_OnlyTheTrinketAnswers_OnTheHudAndTheKeyboard()
+    {
+        GameObject player = EnterHub(null, out _);
+        var mage = player.GetComponent<DpsCombat>();
+        var cc = player.GetComponent<CrowdControl>();
+        Assert.True(cc.TryApplyPolymorph(6f));
+        Assert.False(mage.TryActivateFromHud(KeybindManager.Action.DpsBolt));
+        Assert.False(mage.IsCasting);
+
+        // Without the canvas HUD the kit reads the keys itself: T breaks the polymorph.
+        HudController.Instance.enabled = false;
+        TestGame.Key("T");
+        Assert.False(cc.IsPolymorphed);
+        Assert.False(mage.TrinketReady);
+    }
+
+    [Fact]
     public void Warrior_Kit_OnTheTrainingDummy()
     {
         GameObject player = EnterHub("Warrior", out Health dummy);
