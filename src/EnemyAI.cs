@@ -166,8 +166,8 @@ public class EnemyAI : MonoBehaviour
     }
 
     /// <summary>
-    /// Interrupts the first casting DPS found, else the first casting healer, within kick range and
-    /// sight; cooldown starts only if the kick lands.
+    /// Interrupts the first casting DPS within kick range and sight, else the first such casting
+    /// healer; cooldown starts only if the kick lands.
     /// </summary>
     private void TryKickCastingPlayer()
     {
@@ -176,11 +176,13 @@ public class EnemyAI : MonoBehaviour
         Transform target = null;
         System.Func<SpellSchool, float, bool> tryKick = null;
         SpellSchool school = SpellSchool.Arcane;
+        System.Func<Transform, bool> inReach = t => Vector3.Distance(transform.position, t.position) <= kickRange
+            && LineOfSight.HasLOS(transform, t, eyeHeight, 0.9f);
 
         var dps = Object.FindObjectsByType<DpsCombat>();
         foreach (var d in dps)
         {
-            if (d == null || !d.enabled || !d.IsCasting) continue;
+            if (d == null || !d.enabled || !d.IsCasting || !inReach(d.transform)) continue;
             target = d.transform;
             tryKick = d.TryReceiveKick;
             // A cast with no school still locks Arcane so the kick has a school to apply.
@@ -192,7 +194,7 @@ public class EnemyAI : MonoBehaviour
             var healers = Object.FindObjectsByType<HealerCombat>();
             foreach (var h in healers)
             {
-                if (h == null || !h.enabled || !h.IsCasting) continue;
+                if (h == null || !h.enabled || !h.IsCasting || !inReach(h.transform)) continue;
                 target = h.transform;
                 tryKick = h.TryReceiveKick;
                 school = SpellSchool.Holy;
@@ -200,8 +202,6 @@ public class EnemyAI : MonoBehaviour
             }
         }
         if (target == null || tryKick == null) return;
-        if (Vector3.Distance(transform.position, target.position) > kickRange) return;
-        if (!LineOfSight.HasLOS(transform, target, eyeHeight, 0.9f)) return;
         if (tryKick(school, schoolLockDuration)) _nextKickTime = Time.time + kickCooldown;
     }
 

@@ -187,6 +187,32 @@ public class ArenaTests
     }
 
     [Fact]
+    public void EnemyKick_PassesACasterOutOfReach_ForOneInReach()
+    {
+        GameObject player = EnterArena(pastGrace: false);
+        Transform enemy = GameObject.Find("Enemy DPS").transform;
+        // The Frost Mage casts on the enemy from 20 yards, beyond its 18 yard kick.
+        Teleport(player, new Vector3(14f, 0f, -4f));
+        player.GetComponent<TargetingSystem>().SetTarget(enemy.GetComponent<Health>());
+        var mage = player.GetComponent<DpsCombat>();
+        Assert.True(mage.TryActivateFromHud(KeybindManager.Action.DpsBolt));
+        Assert.True(mage.IsCasting);
+        // A priest 5 yards from the enemy casts Flash Heal.
+        var priestGo = new GameObject("Priest");
+        priestGo.transform.position = enemy.position + new Vector3(3f, 0f, -4f);
+        priestGo.AddComponent<Health>();
+        priestGo.AddComponent<ManaResource>();
+        var priest = priestGo.AddComponent<HealerCombat>();
+        Assert.True(priest.TryActivateFromHud(KeybindManager.Action.HealFlash));
+        Assert.True(priest.IsCasting);
+
+        TestGame.Frames(2);
+        Assert.False(priest.IsCasting);
+        Assert.True(priestGo.GetComponent<SchoolLock>().IsLocked(SpellSchool.Holy));
+        Assert.True(mage.IsCasting);
+    }
+
+    [Fact]
     public void ArenaStartedWithoutTheSession_GoesToCharacterSelect()
     {
         TestGame.UseFreshDataFolder();
