@@ -102,12 +102,13 @@ public class Equipment : MonoBehaviour
         if (mh == null || mh.weaponKind != WeaponKind.Wand)
             return;
 
-        // If the wand slot is already taken, the old main-hand wand goes to the bag instead.
+        // If the wand slot is already taken, the old main-hand wand goes to the bag instead; with
+        // the bag full it stays in the main hand, as UnequipToBag keeps an item equipped.
         _equipped.Remove(EquipSlot.MainHand);
         if (Get(EquipSlot.Wand) == null)
             _equipped[EquipSlot.Wand] = mh;
-        else
-            TryAddToBag(mh, notify: false);
+        else if (!TryAddToBag(mh, notify: false))
+            _equipped[EquipSlot.MainHand] = mh;
     }
 
     void EnsureCasterStarterWand(PlayerClass playerClass)
