@@ -364,7 +364,7 @@ public class HealerAI : MonoBehaviour
         flashObj.transform.position = target.transform.position + Vector3.up * 1.5f;
         flashObj.transform.localScale = Vector3.one * 0.28f;
         Renderer rr = flashObj.GetComponent<Renderer>();
-        if (rr != null) rr.material.color = new Color(0.45f, 1f, 0.55f);
+        if (rr != null) { rr.material.color = new Color(0.45f, 1f, 0.55f); Object.Destroy(rr.material, 0.3f); }
         Object.Destroy(flashObj.GetComponent<Collider>());
         Object.Destroy(flashObj, 0.3f);
     }
@@ -496,7 +496,7 @@ public class HealerAI : MonoBehaviour
         flashObj.transform.position = target.transform.position + Vector3.up * 1.4f;
         flashObj.transform.localScale = Vector3.one * 0.35f;
         Renderer rr = flashObj.GetComponent<Renderer>();
-        if (rr != null) rr.material.color = castingTint;
+        if (rr != null) { rr.material.color = castingTint; Object.Destroy(rr.material, 0.35f); }
         Object.Destroy(flashObj.GetComponent<Collider>());
         Object.Destroy(flashObj, 0.35f);
     }
@@ -559,7 +559,8 @@ public class HealerAI : MonoBehaviour
                 fontStyle = FontStyle.Bold
             };
             ccS.normal.textColor = new Color(1f, 0.85f, 0.4f);
-            GUI.Label(new Rect(s - 50f, sy - 54f, 100f, 18f), $"SHEEP {_cc.PolyTimeLeft:0.0}s", ccS);
+            GUI.Label(new Rect(s - 50f, sy - 54f, 100f, 18f),
+                _cc.IsPolymorphed ? $"SHEEP {_cc.PolyTimeLeft:0.0}s" : $"STUNNED {_cc.StunTimeLeft:0.0}s", ccS);
         }
 
         if (!_casting) return;
