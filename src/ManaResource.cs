@@ -54,8 +54,8 @@ public class ManaResource : MonoBehaviour, ISecondaryResource
         // Max is clamped to at least 1, so Normalized never divides by zero after a Configure
         // call.
         maxMana = Mathf.Max(1f, max);
-        // The regenPerSec argument is ignored here, and the base regen is reset to 3 per 5.
-        baseRegenPer5 = 3f;
+        // The base regen is kept per 5 seconds, so 2 per second is stored as 10 per 5.
+        baseRegenPer5 = regenPerSec * 5f;
         if (fill)
             _mana = maxMana;
         else
