@@ -363,11 +363,6 @@ public class CharacterSelectController : MonoBehaviour
                 GUI.Label(new Rect(row.x + 14, row.y + 34, 280, 20),
                     $"{PlayerClassInfo.DisplayName(s.Class)}  ·  {s.Race}  ·  Rating {s.elo}", info);
 
-                // Invisible full-row button that selects; drawn before Del so the smaller Del
-                // button over it takes the click.
-                if (GUI.Button(row, GUIContent.none, GUIStyle.none))
-                    SelectCharacter(s.id);
-
                 if (GUI.Button(new Rect(row.xMax - 70, row.y + 16, 56, 32), "Del", delBtn))
                 {
                     // After a successful delete the roster shrinks mid-loop; later rows this frame
@@ -386,6 +381,11 @@ public class CharacterSelectController : MonoBehaviour
                         }
                     }
                 }
+
+                // Invisible full-row button that selects; drawn after Del because the first-drawn
+                // control under the pointer takes the click, so the smaller Del over it keeps its own.
+                if (GUI.Button(row, GUIContent.none, GUIStyle.none))
+                    SelectCharacter(s.id);
 
                 y += 72;
             }

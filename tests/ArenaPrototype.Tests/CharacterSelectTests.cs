@@ -42,4 +42,18 @@ public class CharacterSelectTests
         TestGame.Click("Enter World");
         Assert.Equal(SceneFlow.HubScene, EngineHost.ActiveSceneName);
     }
+
+    [Fact]
+    public void MouseClickOnDel_DeletesThatRow()
+    {
+        TestGame.Boot();
+        TestGame.CreateCharacter();
+        TestGame.CreateCharacter("Warrior");
+
+        // The first row's Del button is at (326,116,56,32) in GUI space (origin top-left).
+        InputHost.SetMousePosition(354f, UnityEngine.Screen.height - 132f);
+        TestGame.Key("LeftButton");
+
+        Assert.Equal(PlayerClass.Melee, Assert.Single(CharacterRoster.GetAll()).Class);
+    }
 }
