@@ -101,7 +101,7 @@ public class HudActionSlot : MonoBehaviour, IPointerClickHandler, IDropHandler,
             _gcd.fillAmount = 0f;
             _cdText.text = "";
             _tint.color = Color.clear;
-            if (_icon != null) _icon.color = Color.white;
+            if (_icon != null) _icon.color = AbilityCatalog.Get(AbilityId)?.Icon != null ? Color.white : HudTheme.Current.slotEmpty;
             return;
         }
 

@@ -85,6 +85,10 @@ public class HudTests
 
         Drag("Slot_1", "640,650");
         Assert.True(string.IsNullOrEmpty(MainBar[1]));
+        TestGame.Frames(1);
+        HudActionSlot cleared = System.Array.Find(Object.FindObjectsByType<HudActionSlot>(FindObjectsSortMode.None),
+            slot => slot.BarId == "bar_main" && slot.Index == 1);
+        Assert.Equal(HudTheme.Current.slotEmpty, cleared.transform.Find("Icon").GetComponent<UnityEngine.UI.Image>().color);
     }
 
     [Fact]
