@@ -66,7 +66,7 @@ public struct HudKeyChord
         bool extraA = !alt & a;
         // An exact modifier match always passes without consulting AllowsExtra.
         if (!extraC && !extraS && !extraA) return true;
-        return HudCastModifiers.AllowsExtra(c, s, a);
+        return HudCastModifiers.AllowsExtra(extraC, extraS, extraA);
     }
 
     public bool WasPressedThisFrame()

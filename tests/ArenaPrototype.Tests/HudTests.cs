@@ -104,6 +104,9 @@ public class HudTests
         Drag("frame_target", "640,360");
         Vector2 moved = frame.anchoredPosition;
         Assert.NotEqual(start, moved);
+        // Alt+Z with Ctrl+Shift held as well: the extra Ctrl+Shift is a cast modifier, so it still toggles.
+        InputHost.Hold("LeftCtrl", 1);
+        InputHost.Hold("LeftShift", 1);
         Chord("LeftAlt", "Z");
         Assert.False(hud.EditMode);
 
