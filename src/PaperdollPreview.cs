@@ -27,13 +27,13 @@ public class PaperdollPreview : MonoBehaviour
     public void Show(RaceId race, PlayerClass playerClass)
     {
         EnsureStage();
+        _stage.SetActive(true);
+        if (_cam != null) _cam.enabled = true;
 
         // The avatar is rebuilt only when race or class changes or the avatar was destroyed;
-        // otherwise the stage is just re-enabled.
+        // otherwise the re-enabled stage is all.
         if (_built && _race == race && _class == playerClass && _avatar != null)
         {
-            _stage.SetActive(true);
-            if (_cam != null) _cam.enabled = true;
             return;
         }
 
