@@ -85,7 +85,7 @@ public class HudAaSwingView : MonoBehaviour
     static AutoAttack FindLocalAutoAttack()
     {
         AutoAttack[] all = UnityEngine.Object.FindObjectsByType<AutoAttack>(
-            FindObjectsInactive.Exclude);
+            FindObjectsInactive.Exclude, FindObjectsSortMode.None);
         for (int i = 0; i < all.Length; i++)
         {
             AutoAttack aa = all[i];
@@ -95,6 +95,6 @@ public class HudAaSwingView : MonoBehaviour
             if (aa.GetComponent<PlayerMove>() != null) return aa;
             if (npc != null && npc.IsOwner) return aa;
         }
-        return UnityEngine.Object.FindAnyObjectByType<AutoAttack>();
+        return null;
     }
 }
