@@ -151,13 +151,15 @@ public class PlayerSocialUI : MonoBehaviour
         var kb = Keyboard.current;
         if (kb == null) return;
 
-        // Party invite (Y / N) when nothing else is capturing.
-        if (PlayerParty.PendingInviteFromClientId >= 0 && !_chatOpen)
+        // Party invite (Y / N) when nothing else is capturing: neither this chat nor a focused
+        // canvas chat.
+        bool typing = _chatOpen || ((Object)HudController.Instance != null && HudController.Instance.ChatFocused);
+        if (PlayerParty.PendingInviteFromClientId >= 0 && !typing)
         {
             if (kb.yKey.wasPressedThisFrame) _self?.AcceptInvite();
             if (kb.nKey.wasPressedThisFrame) _self?.DeclineInvite();
         }
-        else if (PlayerDuel.PendingDuelFromClientId >= 0 && !_chatOpen)
+        else if (PlayerDuel.PendingDuelFromClientId >= 0 && !typing)
         {
             if (kb.yKey.wasPressedThisFrame) _self?.AcceptDuel();
             if (kb.nKey.wasPressedThisFrame) _self?.DeclineDuel();

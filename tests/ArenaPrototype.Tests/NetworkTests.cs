@@ -120,6 +120,9 @@ public class NetworkTests : IClassFixture<NetworkWorld>
         _world.AnnTargetsBo();
         _world.Ann.Chat("/invite");
         _world.Bo.Until("HeroAnn nodigt je uit voor een party");
+        // An N pressed while typing in the chat is text, not the answer.
+        _world.Bo.Send("key Enter", "key N", "key Enter");
+        Assert.DoesNotContain("Party-invite geweigerd", _world.Bo.Screen());
         _world.Bo.Send("key N");
         _world.Bo.Until("Party-invite geweigerd");
 
