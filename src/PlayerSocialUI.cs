@@ -108,11 +108,11 @@ public class PlayerSocialUI : MonoBehaviour
 
     /// <summary>
     /// Camera.main may not exist yet when the component is enabled; Update calls this every frame
-    /// until a ThirdPersonCamera is found.
+    /// until a ThirdPersonCamera is found, and again once that camera is destroyed.
     /// </summary>
     private void TrySubscribeCamera()
     {
-        if (_subscribedCamera) return;
+        if (_subscribedCamera && _camera != null) return;
         var cam = Camera.main;
         _camera = cam != null ? cam.GetComponent<ThirdPersonCamera>() : null;
         if (_camera == null) return;
@@ -145,7 +145,7 @@ public class PlayerSocialUI : MonoBehaviour
             return;
         }
 
-        if (!_subscribedCamera)
+        if (!_subscribedCamera || _camera == null)
             TrySubscribeCamera();
 
         var kb = Keyboard.current;
