@@ -29,8 +29,8 @@ public class HudChatPanel : MonoBehaviour
 
         _channelLabel = HudUi.Text(rt, "Channel", "Say", 12,
             theme.accent, TextAnchor.UpperLeft, false);
-        // The negative top margin lets the label extend above the panel's top edge.
-        StretchMargins(_channelLabel.GetComponent<RectTransform>(), 8f, 4f, 8f, -178f);
+        // The large bottom margin keeps the label in a strip along the panel's top, above the tabs.
+        StretchMargins(_channelLabel.GetComponent<RectTransform>(), 8f, 178f, 8f, 4f);
 
         var tabsRt = HudUi.Root(rt, "Tabs");
         tabsRt.anchorMin = new Vector2(0f, 1f);
