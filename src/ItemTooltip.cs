@@ -108,7 +108,7 @@ public static class ItemTooltip
         Line(slotLine, new Color(0.85f, 0.85f, 0.85f));
 
         // Weapon damage block (WoW style)
-        if (item.weaponKind != WeaponKind.None || item.autoDamage > 0.1f || item.HasDamageRange)
+        if (item.weaponKind != WeaponKind.None || item.HasDamageRange)
         {
             // A swing time of 0.05 s or less counts as "no speed". It shows a dash and suppresses
             // the damage-per-second line, which also avoids dividing by near zero.
