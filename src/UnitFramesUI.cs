@@ -433,6 +433,7 @@ public class UnitFramesUI : MonoBehaviour
         Color fill,
         string label)
     {
+        Color prev = GUI.color;
         GUI.color = bg;
         GUI.DrawTexture(rect, GuiUtil.White);
         GUI.color = fill;
@@ -445,7 +446,6 @@ public class UnitFramesUI : MonoBehaviour
             fontStyle = FontStyle.Bold
         };
         s.normal.textColor = Color.white;
-        Color prev = GUI.color;
         GUI.color = Color.black;
         // Drawing the label one pixel left and right in black before the white pass gives it an
         // outline. GUI.color tints the text color, so this turns the white style black.
