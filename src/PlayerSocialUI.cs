@@ -108,11 +108,11 @@ public class PlayerSocialUI : MonoBehaviour
 
     /// <summary>
     /// Camera.main may not exist yet when the component is enabled; Update calls this every frame
-    /// until a ThirdPersonCamera is found.
+    /// until a ThirdPersonCamera is found, and again once that camera is destroyed.
     /// </summary>
     private void TrySubscribeCamera()
     {
-        if (_subscribedCamera) return;
+        if (_subscribedCamera && _camera != null) return;
         var cam = Camera.main;
         _camera = cam != null ? cam.GetComponent<ThirdPersonCamera>() : null;
         if (_camera == null) return;
@@ -145,19 +145,21 @@ public class PlayerSocialUI : MonoBehaviour
             return;
         }
 
-        if (!_subscribedCamera)
+        if (!_subscribedCamera || _camera == null)
             TrySubscribeCamera();
 
         var kb = Keyboard.current;
         if (kb == null) return;
 
-        // Party invite (Y / N) when nothing else is capturing.
-        if (PlayerParty.PendingInviteFromClientId >= 0 && !_chatOpen)
+        // Party invite (Y / N) when nothing else is capturing: neither this chat nor a focused
+        // canvas chat.
+        bool typing = _chatOpen || ((Object)HudController.Instance != null && HudController.Instance.ChatFocused);
+        if (PlayerParty.PendingInviteFromClientId >= 0 && !typing)
         {
             if (kb.yKey.wasPressedThisFrame) _self?.AcceptInvite();
             if (kb.nKey.wasPressedThisFrame) _self?.DeclineInvite();
         }
-        else if (PlayerDuel.PendingDuelFromClientId >= 0 && !_chatOpen)
+        else if (PlayerDuel.PendingDuelFromClientId >= 0 && !typing)
         {
             if (kb.yKey.wasPressedThisFrame) _self?.AcceptDuel();
             if (kb.nKey.wasPressedThisFrame) _self?.DeclineDuel();

@@ -85,6 +85,10 @@ public class HudTests
 
         Drag("Slot_1", "640,650");
         Assert.True(string.IsNullOrEmpty(MainBar[1]));
+        TestGame.Frames(1);
+        HudActionSlot cleared = System.Array.Find(Object.FindObjectsByType<HudActionSlot>(FindObjectsSortMode.None),
+            slot => slot.BarId == "bar_main" && slot.Index == 1);
+        Assert.Equal(HudTheme.Current.slotEmpty, cleared.transform.Find("Icon").GetComponent<UnityEngine.UI.Image>().color);
     }
 
     [Fact]
@@ -100,6 +104,9 @@ public class HudTests
         Drag("frame_target", "640,360");
         Vector2 moved = frame.anchoredPosition;
         Assert.NotEqual(start, moved);
+        // Alt+Z with Ctrl+Shift held as well: the extra Ctrl+Shift is a cast modifier, so it still toggles.
+        InputHost.Hold("LeftCtrl", 1);
+        InputHost.Hold("LeftShift", 1);
         Chord("LeftAlt", "Z");
         Assert.False(hud.EditMode);
 
