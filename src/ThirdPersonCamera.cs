@@ -217,9 +217,14 @@ public class ThirdPersonCamera : MonoBehaviour
     {
         Vector3 pivot = target.position + targetOffset;
         Quaternion rot = Quaternion.Euler(_pitch, _yaw, 0f);
-        // The camera sits _distance behind the pivot along the rotated forward axis. Nothing here
-        // keeps it out of geometry.
-        transform.position = pivot - rot * Vector3.forward * _distance;
+        // The camera sits _distance behind the pivot along the rotated forward axis, or in front of
+        // the first wall or terrain a sphere of collisionRadius meets on the way there.
+        Vector3 back = -(rot * Vector3.forward);
+        float distance = _distance;
+        if (Physics.SphereCast(pivot, collisionRadius, back, out RaycastHit hit, _distance, collisionMask,
+                QueryTriggerInteraction.Ignore))
+            distance = hit.distance;
+        transform.position = pivot + back * distance;
         transform.rotation = rot;
     }
 

@@ -104,6 +104,14 @@ public class HubTests
         InputHost.Scroll(1f);
         TestGame.Frames(30);
         Assert.True(Vector3.Distance(cam.position, player.transform.position) < distance - 1.5f);
+
+        // A wall two steps behind the head: the camera stops in front of it.
+        Vector3 pivot = player.transform.position + Vector3.up * 1.4f;
+        var wall = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        wall.transform.SetPositionAndRotation(pivot - cam.forward * 2f, cam.rotation);
+        wall.transform.localScale = new Vector3(10f, 10f, 0.5f);
+        TestGame.Frames(2);
+        Assert.InRange(Vector3.Distance(cam.position, pivot), 1f, 1.75f);
     }
 
     [Fact]
