@@ -54,14 +54,14 @@ public static class PolytopeArt
         if (string.IsNullOrEmpty(assetPath))
             return null;
 
-        // Paths without the Assets/ prefix are treated as Resources paths. Assets/ paths cannot
-        // load through Resources and go straight to the filename fallback.
-        if (!assetPath.StartsWith("Assets/", System.StringComparison.Ordinal))
-        {
-            var go = Resources.Load<GameObject>(assetPath);
-            if (go != null)
-                return go;
-        }
+        // Paths without the Assets/ prefix are treated as Resources paths. An Assets/ path loads
+        // from the same place under Resources, without "Assets/" and the extension, where the art
+        // is copied for builds (no AssetDatabase), e.g. "Assets/A/B.prefab" loads "A/B".
+        var go = Resources.Load<GameObject>(assetPath.StartsWith("Assets/", System.StringComparison.Ordinal)
+            ? System.IO.Path.ChangeExtension(assetPath.Substring("Assets/".Length), null)
+            : assetPath);
+        if (go != null)
+            return go;
 
         // Blink “Free Swords” — copied into Assets/Resources/Weapons/*.prefab for builds (no AssetDatabase).
         var key = System.IO.Path.GetFileNameWithoutExtension(assetPath);

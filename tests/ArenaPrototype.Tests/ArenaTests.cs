@@ -187,6 +187,25 @@ public class ArenaTests
     }
 
     [Fact]
+    public void TrimArt_CopiedUnderResources_SpawnsFromItsAssetsPath()
+    {
+        // The rock prefab copied under Resources as a build holds it (a blank placeholder: no art ships).
+        string copied = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", "Polytope Studio");
+        string rock = System.IO.Path.Combine(copied, "Lowpoly_Environments", "Prefabs", "Rocks", "PT_Generic_Rock_01.prefab");
+        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(rock));
+        System.IO.File.WriteAllBytes(rock, new byte[0]);
+        try
+        {
+            EnterArena(pastGrace: false);
+            Assert.Equal(8, GameObject.Find("04_Trim").transform.Cast<Transform>().Count(t => t.name == "PT_Generic_Rock_01"));
+        }
+        finally
+        {
+            System.IO.Directory.Delete(copied, true);
+        }
+    }
+
+    [Fact]
     public void ArenaStartedWithoutTheSession_GoesToCharacterSelect()
     {
         TestGame.UseFreshDataFolder();
