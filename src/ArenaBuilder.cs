@@ -45,7 +45,13 @@ public class ArenaBuilder : MonoBehaviour
         if (buildOnlyWhenEmpty && transform.childCount > 0)
         {
             // An existing hierarchy counts as built, but the lighting is still applied because it
-            // lives in RenderSettings, not in the children.
+            // lives in RenderSettings, not in the children. The combatants, which only Play
+            // spawns, are added once for this session's class.
+            if (!_builtOnce && spawnPracticeEnemies && Application.isPlaying)
+            {
+                _folderTeams = transform.Find("05_Teams");
+                SpawnTeams(arenaSize * 0.5f);
+            }
             _builtOnce = true;
             StyleLighting();
             Debug.Log("[ArenaBuilder] Using existing Arena hierarchy (edits preserved).");
@@ -166,7 +172,8 @@ public class ArenaBuilder : MonoBehaviour
         BuildCornerTowers(half);
         BuildCover();
         BuildTrim(half);
-        if (spawnPracticeEnemies) SpawnTeams(half);
+        // Combatants are spawned only in Play, so an edit-mode build bakes none into the scene.
+        if (spawnPracticeEnemies && Application.isPlaying) SpawnTeams(half);
     }
 
     void BuildFloor(float half)
@@ -388,10 +395,12 @@ public class ArenaBuilder : MonoBehaviour
 
     void StyleLighting()
     {
-        // Only the first Light found is considered, and it is styled only if it is directional;
-        // point lights such as the torches are left unchanged.
-        var lights = FindAnyObjectByType<Light>();
-        if (lights != null && lights.type == LightType.Directional)
+        // The first directional Light found is styled; point lights such as the torches are left
+        // unchanged.
+        Light lights = null;
+        foreach (var l in FindObjectsByType<Light>())
+            if (lights == null && l.type == LightType.Directional) lights = l;
+        if (lights != null)
         {
             lights.color = new Color(1f, 0.86f, 0.65f);
             lights.intensity = 1.5f;
