@@ -28,6 +28,7 @@ public class HubBuilder : MonoBehaviour
     private Material _roof;
     private Material _grass;
     private Material _cobble;
+    private static Material _hubSky;
 
     /// <summary>
     /// Prefers the Dawn spawn and falls back to the cached _spawn.
@@ -542,7 +543,7 @@ public class HubBuilder : MonoBehaviour
     private void EnsureTrainingDummy()
     {
         if (_npcs == null) _npcs = transform.Find("05_NPCs");
-        if (_npcs == null) EnsureFolders();
+        if (_npcs == null) _npcs = Folder("05_NPCs");
         if (_npcs == null) return;
 
         Transform sd = transform.Find("PlayerSpawn_Dawn");
@@ -625,9 +626,9 @@ public class HubBuilder : MonoBehaviour
         for (int i = transform.childCount - 1; i >= 0; i--)
         {
             GameObject child = transform.GetChild(i).gameObject;
-            // During Play, Destroy takes effect only at the end of the frame, so the old children
-            // still exist while the new ones are created.
-            if (Application.isPlaying) Destroy(child);
+            // During Play, Destroy takes effect only at the end of the frame, so the old child is
+            // taken out of the hierarchy first and the Find calls of the rebuild never meet it.
+            if (Application.isPlaying) { child.transform.SetParent(null, false); Destroy(child); }
             else DestroyImmediate(child);
         }
     }
@@ -643,9 +644,11 @@ public class HubBuilder : MonoBehaviour
 
     private void StyleLighting()
     {
-        // Only the first light found is styled, and only if it is directional.
-        Light sun = FindAnyObjectByType<Light>();
-        if (sun != null && sun.type == LightType.Directional)
+        // The first directional light found is styled; torch point lights are left unchanged.
+        Light sun = null;
+        foreach (Light l in FindObjectsByType<Light>())
+            if (sun == null && l.type == LightType.Directional) sun = l;
+        if (sun != null)
         {
             sun.color = new Color(1f, 0.93f, 0.78f);
             sun.intensity = 1.25f;
@@ -667,13 +670,14 @@ public class HubBuilder : MonoBehaviour
     /// <summary>Daytime procedural sky for the arena.</summary>
     private static void ApplyHubSkybox()
     {
-        Material day = null;
+        // The sky material is made once and reused, so repeated styling does not pile up materials.
+        Material day = _hubSky;
         if (day == null)
         {
             Shader shader = Shader.Find("Skybox/Procedural");
             if (shader != null)
             {
-                day = new Material(shader);
+                day = _hubSky = new Material(shader);
                 day.name = "HubSky_Procedural";
                 if (day.HasProperty("_SunSize")) day.SetFloat("_SunSize", 0.045f);
                 if (day.HasProperty("_SunSizeConvergence")) day.SetFloat("_SunSizeConvergence", 4f);
