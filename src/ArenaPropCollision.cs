@@ -30,9 +30,10 @@ public static class ArenaPropCollision
     {
         if (_defaultsApplied) return;
         int unit = LayerMask.NameToLayer("Unit");
-        int arena = LayerMask.NameToLayer(LayerName);
-        // The ignore rule is applied only when both named layers exist; the flag stays unset, so a
-        // later call retries.
+        // The arena layer is the one props are put on, slot 7 when no layer has the name. The
+        // ignore rule is applied only when the Unit layer exists; the flag stays unset, so a later
+        // call retries.
+        int arena = LayerIndex;
         if (unit < 0 || arena < 0) return;
         Physics.IgnoreLayerCollision(unit, arena, true);
         _defaultsApplied = true;
@@ -42,10 +43,10 @@ public static class ArenaPropCollision
     public static void SetUnitCollisionEnabled(bool enabled)
     {
         int unit = LayerMask.NameToLayer("Unit");
-        int arena = LayerMask.NameToLayer(LayerName);
+        int arena = LayerIndex;
         if (unit < 0 || arena < 0) return;
-        // Both layers must be named, otherwise this does nothing; the argument is inverted because
-        // IgnoreLayerCollision takes "ignore".
+        // The Unit layer must be named, otherwise this does nothing; the argument is inverted
+        // because IgnoreLayerCollision takes "ignore".
         Physics.IgnoreLayerCollision(unit, arena, !enabled);
     }
 

@@ -22,7 +22,11 @@ public class ColosseumProximity : MonoBehaviour
 
     private void OnEnable()
     {
+        // A player already inside sends no new enter, so the trigger's sphere is checked here.
         _playerInside = false;
+        foreach (var c in Physics.OverlapSphere(_trigger.bounds.center, _trigger.bounds.extents.x, ~0,
+                QueryTriggerInteraction.Ignore))
+            if (IsLocalPlayer(c)) _playerInside = true;
         _proxiesOn = false;
         SetProxyCollidersEnabled(false);
     }

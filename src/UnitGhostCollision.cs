@@ -82,9 +82,10 @@ public static class UnitGhostCollision
     {
         get
         {
-            int unitLayer = LayerMask.NameToLayer(LayerName);
-            // With no "Unit" layer, the mask includes every layer.
-            if (unitLayer < 0)
+            // The layer units are put on, slot 6 when no layer has the name; units left on Default
+            // (0) give a mask of every layer.
+            int unitLayer = LayerIndex;
+            if (unitLayer <= 0)
                 return ~0;
             return ~(1 << unitLayer);
         }
