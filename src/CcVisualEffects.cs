@@ -210,7 +210,12 @@ public class CcVisualEffects : MonoBehaviour
     {
         _morph = MorphPhase.None;
         _sheepActive = false;
-        if (_sheep != null) _sheep.SetActive(false);
+        if (_sheep != null)
+        {
+            _sheep.SetActive(false);
+            // A morph cut short leaves a partial scale, which the next show would take as its base.
+            _sheep.transform.localScale = _sheepBaseScale;
+        }
         CacheCharacterVisual();
         if (_characterVisual != null)
         {

@@ -388,6 +388,19 @@ public class CombatTests
     }
 
     [Fact]
+    public void Polymorph_BrokenWhileTheSheepGrowsIn_NextSheepIsFullSize()
+    {
+        TestGame.Boot();
+        var cc = new GameObject("Unit").AddComponent<CrowdControl>();
+        Assert.True(cc.TryApplyPolymorph(6f));
+        TestGame.Frames(3);
+        cc.BreakHardCc();
+        Assert.True(cc.TryApplyPolymorph(6f));
+        TestGame.Frames(30);
+        Assert.Equal(Vector3.one, GameObject.Find("SheepForm").transform.localScale);
+    }
+
+    [Fact]
     public void Warpath_FillsOnLandedHits_AndDecaysOutOfCombat()
     {
         TestGame.Boot();
