@@ -224,7 +224,8 @@ public class NetworkPlayerVisualAnchor : MonoBehaviour
             UnitGhostCollision.WorldCollisionMask,
             QueryTriggerInteraction.Ignore);
 
-        // The closest hit is used, skipping this object's own colliders; the cast starts 2.5 above
+        // The closest hit is used, skipping this object's own colliders and what the starting
+        // sphere already overlaps (a low ceiling: distance 0, zero point); the cast starts 2.5 above
         // the root and reaches 8 down.
         float closest = float.PositiveInfinity;
         float closestY = 0f;
@@ -232,7 +233,7 @@ public class NetworkPlayerVisualAnchor : MonoBehaviour
         for (int i = 0; i < hits.Length; i++)
         {
             var c = hits[i].collider;
-            if (c == null || c.transform == transform || c.transform.IsChildOf(transform))
+            if (c == null || hits[i].distance <= 0f || c.transform == transform || c.transform.IsChildOf(transform))
                 continue;
             if (hits[i].distance < closest)
             {

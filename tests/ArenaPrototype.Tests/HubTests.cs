@@ -86,6 +86,25 @@ public class HubTests
     }
 
     [Fact]
+    public void Feet_StandOnARaisedFloor_UnderALowCeiling()
+    {
+        GameObject player = EnterHub();
+        Vector3 at = player.transform.position;
+        var floor = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        floor.transform.position = new Vector3(at.x, 0.5f, at.z);
+        floor.transform.localScale = new Vector3(6f, 1f, 6f);
+        var ceiling = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        ceiling.transform.position = new Vector3(at.x, 3.5f, at.z);
+        ceiling.transform.localScale = new Vector3(6f, 0.4f, 6f);
+        player.transform.position = new Vector3(at.x, 1f, at.z);
+
+        // The feet are planted again a moment after the spawn, now on the floor under the ceiling.
+        TestGame.Seconds(0.6f);
+        Assert.Equal(1f, player.transform.position.y, 2);
+        Assert.InRange(CharacterVisualCatalog.GetFeetWorldY(player.transform.Find("Visual").gameObject), 0.95f, 1.05f);
+    }
+
+    [Fact]
     public void RightDrag_OrbitsTheCamera_AndTheWheelZooms()
     {
         GameObject player = EnterHub();

@@ -20,9 +20,15 @@ namespace UnityEngine
             float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction) =>
             Closest(Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction), out hitInfo);
 
+        /// <summary>Every hit of the swept sphere; a collider the sphere overlaps at the start is a hit at distance 0 with a zero point.</summary>
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance,
-            int layerMask, QueryTriggerInteraction queryTriggerInteraction) =>
-            Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction).ToArray();
+            int layerMask, QueryTriggerInteraction queryTriggerInteraction)
+        {
+            List<RaycastHit> hits = Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction);
+            foreach (Collider c in OverlapSphere(origin, radius, layerMask, queryTriggerInteraction))
+                hits.Add(new RaycastHit { normal = -direction.normalized, collider = c });
+            return hits.ToArray();
+        }
 
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask, QueryTriggerInteraction queryTriggerInteraction) =>
             Cast(start, 0f, end - start, (end - start).magnitude, layerMask, queryTriggerInteraction).Count > 0;
