@@ -658,6 +658,8 @@ public class UnitAnimDriver : MonoBehaviour
     void OnDisable()
     {
         TeardownGraph();
+        // Nothing plays without the graph, so the next Play rebuilds it even for the same clip.
+        _current = null;
     }
 
     /// <summary>

@@ -1,6 +1,8 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.Playables;
 using Xunit;
 
 /// <summary>The Hub, entered offline from character select as the Player enters it.</summary>
@@ -102,6 +104,21 @@ public class HubTests
         TestGame.Seconds(0.6f);
         Assert.Equal(1f, player.transform.position.y, 2);
         Assert.InRange(CharacterVisualCatalog.GetFeetWorldY(player.transform.Find("Visual").gameObject), 0.95f, 1.05f);
+    }
+
+    [Fact]
+    public void Dance_PlaysOn_AfterTheAnimationDriverIsDisabledAndEnabledAgain()
+    {
+        GameObject player = EnterHub();
+        var anim = player.GetComponent<UnitAnimDriver>();
+        Assert.True(anim.TryPlayDance());
+        anim.enabled = false;
+        TestGame.Frames(1);
+        anim.enabled = true;
+        TestGame.Frames(2);
+        Assert.True(anim.IsEmoting);
+        var graph = (PlayableGraph)typeof(UnitAnimDriver).GetField("_graph", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(anim);
+        Assert.True(graph.IsValid());
     }
 
     [Fact]
