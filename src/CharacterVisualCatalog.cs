@@ -306,7 +306,8 @@ public static class CharacterVisualCatalog
                 bakeMesh.Clear();
             }
 
-            smr.BakeMesh(bakeMesh, true);
+            // Baked without the renderer's scale, which localToWorldMatrix then applies once.
+            smr.BakeMesh(bakeMesh, false);
             Vector3[] verts = bakeMesh.vertices;
             Matrix4x4 l2w = smr.localToWorldMatrix;
             for (int i = 0; i < verts.Length; i++)
