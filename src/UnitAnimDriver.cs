@@ -36,6 +36,7 @@ public class UnitAnimDriver : MonoBehaviour
     bool _wasGrounded = true;
     bool _dead;
     bool _deathLieFallback;
+    Vector3 _standingLocalPos;
     bool _emoting;
     bool _poseFrozen;
 
@@ -572,6 +573,11 @@ public class UnitAnimDriver : MonoBehaviour
         {
             // No native death clip — freeze then tilt visual to lie down
             Play(FirstExisting(_idle), force: true);
+            // Not looped, so LateUpdate's death hold freezes it on its last frame.
+            _currentLoops = false;
+            var standing = transform.Find("Visual");
+            if (standing != null)
+                _standingLocalPos = standing.localPosition;
             _deathLieFallback = true;
             ApplyLieDownFallback();
             return;
@@ -599,8 +605,11 @@ public class UnitAnimDriver : MonoBehaviour
     public void ResetAfterDeath()
     {
         _dead = false;
-        _deathLieFallback = false;
         var visual = transform.Find("Visual");
+        // The lie-down lifted the visual; it goes back to where it stood.
+        if (visual != null && _deathLieFallback)
+            visual.localPosition = _standingLocalPos;
+        _deathLieFallback = false;
         if (visual != null)
             visual.localRotation = Quaternion.identity;
 
