@@ -157,9 +157,10 @@ public class SpellProjectile : MonoBehaviour
         Vector3 burstPos = transform.position;
         Color burstColor = Color.cyan;
         Renderer r = GetComponent<Renderer>();
-        // The burst takes the bolt's own material color, falling back to cyan.
-        if (r != null && r.material != null)
-            burstColor = r.material.color;
+        // The burst takes the bolt's own material color, falling back to cyan; the shared material
+        // is read, since reading .material would clone it.
+        if (r != null && r.sharedMaterial != null)
+            burstColor = r.sharedMaterial.color;
 
         if (health != null && !health.IsDead)
         {

@@ -2,6 +2,8 @@ using UnityEngine;
 
 public static class SpellVfx
 {
+    static Material s_trailMaterial;
+
     public static void Burst(Vector3 pos, Color color, int count, float radius)
     {
         for (int i = 0; i < count; i++)
@@ -36,11 +38,14 @@ public static class SpellVfx
         trail.time = 0.28f;
         trail.startWidth = 0.22f;
         trail.endWidth = 0.02f;
-        // A new material is made on every call. The shader falls back through pipelines so the
-        // trail still renders when a shader is missing from the build.
-        trail.material = new Material(Shader.Find("Sprites/Default")
-                                    ?? Shader.Find("Universal Render Pipeline/Unlit")
-                                    ?? Shader.Find("Standard"));
+        // One material is made once and shared by every trail (each trail holds its own colors).
+        // The shader falls back through pipelines so the trail still renders when a shader is
+        // missing from the build.
+        if (s_trailMaterial == null)
+            s_trailMaterial = new Material(Shader.Find("Sprites/Default")
+                                         ?? Shader.Find("Universal Render Pipeline/Unlit")
+                                         ?? Shader.Find("Standard"));
+        trail.sharedMaterial = s_trailMaterial;
         trail.startColor = color;
         // The trail fades to full transparency along its length while keeping the hue.
         trail.endColor = new Color(color.r, color.g, color.b, 0f);

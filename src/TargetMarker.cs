@@ -263,5 +263,10 @@ public class TargetMarker : MonoBehaviour
         // The root is unparented, so it is not destroyed along with this object and must be
         // removed by hand.
         if (_root != null) Destroy(_root);
+        // The four materials were made here, so they go with it.
+        if (_shaft != null) Destroy(_shaft.GetComponent<Renderer>().sharedMaterial);
+        Destroy(_ringMat);
+        Destroy(_fillMat);
+        Destroy(_chevMat);
     }
 }

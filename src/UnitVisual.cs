@@ -291,9 +291,9 @@ public class UnitVisual : MonoBehaviour
         for (int i = 0; i < _renderers.Length; i++)
         {
             _baseShared[i] = _renderers[i].sharedMaterial;
-            // Reading .material creates a per-renderer instance, so the shared material is saved
-            // first to let the tint be undone by restoring it.
-            _baseColors[i] = _renderers[i].material.color;
+            // The colour is read from the shared material, since reading .material would create a
+            // per-renderer instance; the tint is undone by restoring the shared material.
+            _baseColors[i] = _renderers[i].sharedMaterial.color;
         }
     }
 
@@ -316,7 +316,12 @@ public class UnitVisual : MonoBehaviour
             if (on)
                 _renderers[i].material.color = Color.Lerp(_baseColors[i], new Color(0.55f, 0.85f, 1f), 0.55f);
             else if (_baseShared[i] != null)
+            {
+                // The tinted per-renderer instance is dropped with the tint.
+                if (_renderers[i].sharedMaterial != _baseShared[i])
+                    Destroy(_renderers[i].sharedMaterial);
                 _renderers[i].sharedMaterial = _baseShared[i];
+            }
             else
                 _renderers[i].material.color = _baseColors[i];
         }
