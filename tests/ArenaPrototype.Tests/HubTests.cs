@@ -1,6 +1,8 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.Playables;
 using Xunit;
 
 /// <summary>The Hub, entered offline from character select as the Player enters it.</summary>
@@ -83,6 +85,40 @@ public class HubTests
         Assert.True(player.transform.position.y > 0.8f);
         TestGame.Frames(40);
         Assert.Equal(GroundPlane.TopY, player.transform.position.y, 2);
+    }
+
+    [Fact]
+    public void Feet_StandOnARaisedFloor_UnderALowCeiling()
+    {
+        GameObject player = EnterHub();
+        Vector3 at = player.transform.position;
+        var floor = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        floor.transform.position = new Vector3(at.x, 0.5f, at.z);
+        floor.transform.localScale = new Vector3(6f, 1f, 6f);
+        var ceiling = GameObject.CreatePrimitive(PrimitiveType.Cube);
+        ceiling.transform.position = new Vector3(at.x, 3.5f, at.z);
+        ceiling.transform.localScale = new Vector3(6f, 0.4f, 6f);
+        player.transform.position = new Vector3(at.x, 1f, at.z);
+
+        // The feet are planted again a moment after the spawn, now on the floor under the ceiling.
+        TestGame.Seconds(0.6f);
+        Assert.Equal(1f, player.transform.position.y, 2);
+        Assert.InRange(CharacterVisualCatalog.GetFeetWorldY(player.transform.Find("Visual").gameObject), 0.95f, 1.05f);
+    }
+
+    [Fact]
+    public void Dance_PlaysOn_AfterTheAnimationDriverIsDisabledAndEnabledAgain()
+    {
+        GameObject player = EnterHub();
+        var anim = player.GetComponent<UnitAnimDriver>();
+        Assert.True(anim.TryPlayDance());
+        anim.enabled = false;
+        TestGame.Frames(1);
+        anim.enabled = true;
+        TestGame.Frames(2);
+        Assert.True(anim.IsEmoting);
+        var graph = (PlayableGraph)typeof(UnitAnimDriver).GetField("_graph", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(anim);
+        Assert.True(graph.IsValid());
     }
 
     [Fact]
