@@ -43,8 +43,8 @@ public class ArenaDedicatedServer : MonoBehaviour
         StripClientPresentation();
 
         // Prefers a launcher on the same object, then any in the scene.
-        ArenaNetworkLauncher launcher = GetComponent<ArenaNetworkLauncher>()
-                                        ?? Object.FindAnyObjectByType<ArenaNetworkLauncher>();
+        ArenaNetworkLauncher launcher = TryGetComponent(out ArenaNetworkLauncher own)
+                                        ? own : Object.FindAnyObjectByType<ArenaNetworkLauncher>();
         if (launcher == null)
         {
             Debug.LogError("[ArenaNet] Dedicated: geen ArenaNetworkLauncher.");
@@ -92,8 +92,8 @@ public class ArenaDedicatedServer : MonoBehaviour
         yield return new WaitForSecondsRealtime(0.5f);
         StripClientPresentation();
 
-        ArenaHubSpawner spawner = GetComponent<ArenaHubSpawner>()
-                                  ?? Object.FindAnyObjectByType<ArenaHubSpawner>();
+        ArenaHubSpawner spawner = TryGetComponent(out ArenaHubSpawner ownSpawner)
+                                  ? ownSpawner : Object.FindAnyObjectByType<ArenaHubSpawner>();
         spawner?.SpawnMissingPlayers();
 
         ArenaNetworkConfig cfg = launcher.Config;

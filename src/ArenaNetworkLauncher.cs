@@ -148,7 +148,7 @@ public class ArenaNetworkLauncher : MonoBehaviour
         _status = $"Dedicated SERVER on port {ArenaNetworkConfig.ResolvePort(config)}";
         Debug.Log($"[ArenaNet] {_status}");
 
-        var boot = GetComponent<ArenaDedicatedServer>() ?? gameObject.AddComponent<ArenaDedicatedServer>();
+        var boot = TryGetComponent(out ArenaDedicatedServer server) ? server : gameObject.AddComponent<ArenaDedicatedServer>();
         // The boot sequence is skipped when the process itself is already a dedicated server, so
         // it does not run twice.
         if (!ArenaDedicatedServer.IsDedicatedProcess)

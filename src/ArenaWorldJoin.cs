@@ -95,8 +95,8 @@ public class ArenaWorldJoin : MonoBehaviour
         }
 
         // Falls back to a scene-wide search when the launcher is not on the same object.
-        _launcher = GetComponent<ArenaNetworkLauncher>()
-                    ?? FindAnyObjectByType<ArenaNetworkLauncher>();
+        _launcher = TryGetComponent(out ArenaNetworkLauncher launcher)
+                    ? launcher : FindAnyObjectByType<ArenaNetworkLauncher>();
         if (_launcher == null)
         {
             Debug.LogError("[ArenaNet] ArenaNetworkLauncher missing.");
