@@ -127,9 +127,9 @@ public class ArenaNetworkScenes : MonoBehaviour
             }
             else if (msg.ForceRespawn)
             {
-                // With no hub spawner present, only forced requests reposition players, and they
-                // go through the fallback placement.
-                TeleportPawnsToHubSpawns(msg);
+                // With no hub spawner present, only forced requests reposition the requesting
+                // player, and they go through the fallback placement.
+                TeleportPawnsToHubSpawns(msg, conn);
             }
         }
         else
@@ -189,8 +189,8 @@ public class ArenaNetworkScenes : MonoBehaviour
         GameSession.Ensure().ClearInstance();
 
         // The local scene switch happens first so the player sees the hub even when offline or
-        // before the server answers.
-        if (UnitySceneManager.GetActiveScene().name != "Hub")
+        // before the server answers; a server's hub comes from its global load alone.
+        if (!InstanceFinder.IsServerStarted && UnitySceneManager.GetActiveScene().name != "Hub")
         {
             UnitySceneManager.LoadScene("Hub", LoadSceneMode.Single);
         }
@@ -225,8 +225,8 @@ public class ArenaNetworkScenes : MonoBehaviour
             return null;
         }
 
-        return InstanceFinder.NetworkManager.gameObject.GetComponent<ArenaNetworkScenes>()
-               ?? InstanceFinder.NetworkManager.gameObject.AddComponent<ArenaNetworkScenes>();
+        return InstanceFinder.NetworkManager.gameObject.TryGetComponent(out ArenaNetworkScenes net)
+            ? net : InstanceFinder.NetworkManager.gameObject.AddComponent<ArenaNetworkScenes>();
     }
 
     public void LoadHubForEveryone()
@@ -283,10 +283,10 @@ public class ArenaNetworkScenes : MonoBehaviour
     /// <summary>Fallback: plaats alle online spelers op NetSpawns / SpawnPoint (zonder PlayerSpawner).</summary>
     private static void TeleportPawnsToHubSpawns()
     {
-        TeleportPawnsToHubSpawns(default);
+        TeleportPawnsToHubSpawns(default, null);
     }
 
-    private static void TeleportPawnsToHubSpawns(RequestHubBroadcast msg)
+    private static void TeleportPawnsToHubSpawns(RequestHubBroadcast msg, NetworkConnection conn)
     {
         HubBuilder fallbackHub = Object.FindAnyObjectByType<HubBuilder>();
         if (fallbackHub != null)
@@ -297,7 +297,7 @@ public class ArenaNetworkScenes : MonoBehaviour
         NetworkPlayerController[] players = Object.FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude);
         foreach (NetworkPlayerController p in players)
         {
-            if (p == null || !p.IsServerInitialized || p.gameObject == null)
+            if (p == null || !p.IsServerInitialized || p.gameObject == null || (conn != null && p.Owner != conn))
             {
                 continue;
             }
@@ -305,8 +305,8 @@ public class ArenaNetworkScenes : MonoBehaviour
             Vector3 pos;
             Quaternion rot;
             // The return pose is used only on a forced request with a pose, and only for the pawn
-            // owned by the local client.
-            if (msg.ForceRespawn && msg.HasReturnPose && p.Owner.IsLocalClient)
+            // owned by the requesting client.
+            if (msg.ForceRespawn && msg.HasReturnPose && p.Owner == conn)
             {
                 pos = new Vector3(msg.ReturnX, msg.ReturnY, msg.ReturnZ);
                 rot = Quaternion.Euler(0f, msg.ReturnYaw, 0f);
