@@ -42,10 +42,12 @@ public class LagCompensationBuffer : MonoBehaviour
     }
 
     /// <summary>
-    /// A buffer disabled while rewound is removed before PopRewind runs and keeps its rewound pose.
+    /// A buffer disabled while rewound is popped first, so it does not keep its rewound pose once
+    /// it leaves the list.
     /// </summary>
     void OnDisable()
     {
+        PopRewind();
         Active.Remove(this);
     }
 
