@@ -67,7 +67,7 @@ public class NetworkPlayerController : NetworkBehaviour
 
     private void OnPartyIdChanged(int prev, int next, bool asServer)
     {
-        if (!IsOwner)
+        if (asServer || !IsOwner)
             return;
         if (next >= 0 && prev < 0)
             PlayerChat.AddLocalSystem("Je zit in een party. Party-chat: /p");
@@ -325,6 +325,7 @@ public class NetworkPlayerController : NetworkBehaviour
 
         if (wasLeader)
         {
+            BroadcastPartySystem(partyId, "Party ontbonden.");
             NetworkPlayerController[] all = FindObjectsByType<NetworkPlayerController>(
                 FindObjectsInactive.Exclude);
             for (int i = 0; i < all.Length; i++)
@@ -333,7 +334,6 @@ public class NetworkPlayerController : NetworkBehaviour
                 if (m != null && m.PartyId == partyId)
                     m._partyId.Value = -1;
             }
-            BroadcastPartySystem(partyId, "Party ontbonden.");
         }
         else
         {
@@ -492,7 +492,8 @@ public class NetworkPlayerController : NetworkBehaviour
         if (Owner == null || DuelOpponentClientId < 0)
             return;
 
-        if (Owner.ClientId > DuelOpponentClientId)
+        // The lower id ticks the pair; the higher id ticks only to end a duel its opponent left.
+        if (Owner.ClientId > DuelOpponentClientId && FindByClientId(DuelOpponentClientId) != null)
             return;
 
         NetworkPlayerController other = FindByClientId(DuelOpponentClientId);
