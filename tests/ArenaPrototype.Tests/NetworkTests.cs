@@ -161,6 +161,29 @@ public class NetworkTests : IClassFixture<NetworkWorld>
     }
 
     [Fact]
+    public void DuelEndsForTheOtherWhenTheLowerIdDuellistLeaves()
+    {
+        string port = _world.Port.ToString();
+        using var fay = new PlayerProcess("fay", "-port", port);
+        fay.EnterWorld("Fay", "Holy Priest");
+        fay.WaitInWorld();
+        using var gus = new PlayerProcess("gus", "-port", port);
+        gus.EnterWorld("Gus", "Holy Priest");
+        gus.WaitInWorld();
+
+        for (int i = 0; i < 12 && !gus.Screen().Contains("frame_target/Unit \"HeroFay"); i++)
+            gus.Send("key Tab");
+        gus.Chat("/duel");
+        fay.Until("HeroGus daagt je uit tot een duel");
+        fay.Send("key Y");
+        gus.Until("start in 3s!");
+
+        // Fay joined first, so hers is the lower client id.
+        fay.Dispose();
+        gus.Until("Duel beëindigd \\(opponent left\\)");
+    }
+
+    [Fact]
     public void InspectFromTheContextMenuShowsTheOtherPlayer()
     {
         _world.Ann.Send("mouse 640 380", "key RightButton");
