@@ -306,3 +306,41 @@ public class OfflineEnterWorldTests
         }
     }
 }
+
+/// <summary>The server's lag compensation, on a server started in this process.</summary>
+public class LagCompensationTests
+{
+    [Fact]
+    public void ABufferDisabledWhileRewoundGetsItsPoseAndControllerBack()
+    {
+        TestGame.Boot();
+        ArenaNetworkBootstrap.EnsureNow();
+        FishNet.Managing.NetworkManager nm = FishNet.InstanceFinder.NetworkManager;
+        nm.TransportManager.Transport.SetPort((ushort)PlayerProcess.FreePort());
+        nm.ServerManager.StartConnection();
+        try
+        {
+            var target = new GameObject("Target");
+            var cc = target.AddComponent<CharacterController>();
+            var buffer = target.AddComponent<LagCompensationBuffer>();
+            buffer.Record();
+            uint tick = nm.TimeManager.Tick;
+            cc.enabled = false;
+            target.transform.position = new Vector3(4f, 0f, 0f);
+            cc.enabled = true;
+
+            // The target dies inside the rewind window, say, and its buffer goes off.
+            LagCompensation.Rollback(tick);
+            Assert.Equal(Vector3.zero, target.transform.position);
+            buffer.enabled = false;
+            LagCompensation.Return();
+
+            Assert.Equal(new Vector3(4f, 0f, 0f), target.transform.position);
+            Assert.True(cc.enabled);
+        }
+        finally
+        {
+            nm.ServerManager.StopConnection(true);
+        }
+    }
+}
