@@ -179,8 +179,12 @@ public class NetworkTests : IClassFixture<NetworkWorld>
         gus.Until("start in 3s!");
 
         // Fay joined first, so hers is the lower client id.
-        fay.Dispose();
+        fay.Send("quit");
         gus.Until("Duel beëindigd \\(opponent left\\)");
+        // Gone from Ann's world before the next test clicks the players at this spawn.
+        gus.Send("quit");
+        for (int i = 0; i < 50 && !_world.Ann.Where("NetPlayer_HeroGus").StartsWith("where: no active object"); i++)
+            System.Threading.Thread.Sleep(100);
     }
 
     [Fact]
