@@ -164,6 +164,33 @@ public class NetworkTests : IClassFixture<NetworkWorld>
     }
 
     [Fact]
+    public void DuelEndsForTheOtherWhenTheLowerIdDuellistLeaves()
+    {
+        string port = _world.Port.ToString();
+        using var fay = new PlayerProcess("fay", "-port", port);
+        fay.EnterWorld("Fay", "Holy Priest");
+        fay.WaitInWorld();
+        using var gus = new PlayerProcess("gus", "-port", port);
+        gus.EnterWorld("Gus", "Holy Priest");
+        gus.WaitInWorld();
+
+        for (int i = 0; i < 12 && !gus.Screen().Contains("frame_target/Unit \"HeroFay"); i++)
+            gus.Send("key Tab");
+        gus.Chat("/duel");
+        fay.Until("HeroGus daagt je uit tot een duel");
+        fay.Send("key Y");
+        gus.Until("start in 3s!");
+
+        // Fay joined first, so hers is the lower client id.
+        fay.Send("quit");
+        gus.Until("Duel beëindigd \\(opponent left\\)");
+        // Gone from Ann's world before the next test clicks the players at this spawn.
+        gus.Send("quit");
+        for (int i = 0; i < 50 && !_world.Ann.Where("NetPlayer_HeroGus").StartsWith("where: no active object"); i++)
+            System.Threading.Thread.Sleep(100);
+    }
+
+    [Fact]
     public void InspectFromTheContextMenuShowsTheOtherPlayer()
     {
         _world.Ann.Send("mouse 640 380", "key RightButton");
@@ -283,6 +310,44 @@ public class OfflineEnterWorldTests
         finally
         {
             EngineHost.LogSink = sink;
+        }
+    }
+}
+
+/// <summary>The server's lag compensation, on a server started in this process.</summary>
+public class LagCompensationTests
+{
+    [Fact]
+    public void ABufferDisabledWhileRewoundGetsItsPoseAndControllerBack()
+    {
+        TestGame.Boot();
+        ArenaNetworkBootstrap.EnsureNow();
+        FishNet.Managing.NetworkManager nm = FishNet.InstanceFinder.NetworkManager;
+        nm.TransportManager.Transport.SetPort((ushort)PlayerProcess.FreePort());
+        nm.ServerManager.StartConnection();
+        try
+        {
+            var target = new GameObject("Target");
+            var cc = target.AddComponent<CharacterController>();
+            var buffer = target.AddComponent<LagCompensationBuffer>();
+            buffer.Record();
+            uint tick = nm.TimeManager.Tick;
+            cc.enabled = false;
+            target.transform.position = new Vector3(4f, 0f, 0f);
+            cc.enabled = true;
+
+            // The target dies inside the rewind window, say, and its buffer goes off.
+            LagCompensation.Rollback(tick);
+            Assert.Equal(Vector3.zero, target.transform.position);
+            buffer.enabled = false;
+            LagCompensation.Return();
+
+            Assert.Equal(new Vector3(4f, 0f, 0f), target.transform.position);
+            Assert.True(cc.enabled);
+        }
+        finally
+        {
+            nm.ServerManager.StopConnection(true);
         }
     }
 }
