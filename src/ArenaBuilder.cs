@@ -135,7 +135,7 @@ public class ArenaBuilder : MonoBehaviour
         // Combatants exist only in Play, so edit-mode builds skip this scan.
         if (!Application.isPlaying) return;
 
-        var strays = FindObjectsByType<TeamMember>();
+        var strays = FindObjectsByType<TeamMember>(FindObjectsSortMode.None);
         foreach (var tm in strays)
         {
             if (tm == null) continue;
@@ -398,7 +398,7 @@ public class ArenaBuilder : MonoBehaviour
         // The first directional Light found is styled; point lights such as the torches are left
         // unchanged.
         Light lights = null;
-        foreach (var l in FindObjectsByType<Light>())
+        foreach (var l in FindObjectsByType<Light>(FindObjectsSortMode.None))
             if (lights == null && l.type == LightType.Directional) lights = l;
         if (lights != null)
         {

@@ -112,7 +112,7 @@ public class ArenaDedicatedServer : MonoBehaviour
     public static void StripClientPresentation()
     {
         // Includes inactive objects so cameras enabled later by their parents stay disabled.
-        Camera[] cams = Object.FindObjectsByType<Camera>(FindObjectsInactive.Include);
+        Camera[] cams = Object.FindObjectsByType<Camera>(FindObjectsInactive.Include, FindObjectsSortMode.None);
         for (int i = 0; i < cams.Length; i++)
         {
             Camera cam = cams[i];
@@ -122,7 +122,7 @@ public class ArenaDedicatedServer : MonoBehaviour
             }
         }
 
-        AudioListener[] listeners = Object.FindObjectsByType<AudioListener>(FindObjectsInactive.Include);
+        AudioListener[] listeners = Object.FindObjectsByType<AudioListener>(FindObjectsInactive.Include, FindObjectsSortMode.None);
         for (int i = 0; i < listeners.Length; i++)
         {
             AudioListener listener = listeners[i];

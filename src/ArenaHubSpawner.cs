@@ -108,7 +108,7 @@ public class ArenaHubSpawner : MonoBehaviour
 
     private static NetworkPlayerController FindPlayer(NetworkConnection conn)
     {
-        foreach (NetworkPlayerController p in FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude))
+        foreach (NetworkPlayerController p in FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
         {
             if (p != null && p.IsServerInitialized && p.Owner == conn)
             {

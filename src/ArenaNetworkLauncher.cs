@@ -228,7 +228,7 @@ public class ArenaNetworkLauncher : MonoBehaviour
     public static void StripFishNetDemoHud()
     {
         // Inactive objects are included so a disabled demo canvas is still found and removed.
-        var all = Object.FindObjectsByType<Transform>(FindObjectsInactive.Include);
+        var all = Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None);
         for (int i = 0; i < all.Length; i++)
         {
             Transform t = all[i];
@@ -399,7 +399,7 @@ public class ArenaNetworkLauncher : MonoBehaviour
     {
         // The first owned controller found is treated as the local player; with none spawned yet,
         // only a warning is logged.
-        NetworkPlayerController[] players = Object.FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude);
+        NetworkPlayerController[] players = Object.FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
         foreach (NetworkPlayerController p in players)
         {
             if (p == null || !p.IsOwner)

@@ -294,7 +294,7 @@ public class ArenaNetworkScenes : MonoBehaviour
             fallbackHub.EnsureReady();
         }
 
-        NetworkPlayerController[] players = Object.FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude);
+        NetworkPlayerController[] players = Object.FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
         foreach (NetworkPlayerController p in players)
         {
             if (p == null || !p.IsServerInitialized || p.gameObject == null || (conn != null && p.Owner != conn))

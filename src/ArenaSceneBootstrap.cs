@@ -43,7 +43,7 @@ public class ArenaSceneBootstrap : MonoBehaviour
 
         // Leftover players are removed immediately, before the arena is built, because the
         // builder's cleanup keeps PlayerMove objects.
-        foreach (var p in FindObjectsByType<PlayerMove>())
+        foreach (var p in FindObjectsByType<PlayerMove>(FindObjectsSortMode.None))
         {
             if (p != null)
                 DestroyImmediate(p.gameObject);

@@ -725,7 +725,7 @@ public class DpsCombat : MonoBehaviour
         var selfTeam = GetComponent<TeamMember>();
         // This scans every TeamMember in the scene on each cast, so the cost grows with the unit
         // count. Same-team members and the dead are skipped.
-        foreach (var mem in UnityEngine.Object.FindObjectsByType<TeamMember>())
+        foreach (var mem in UnityEngine.Object.FindObjectsByType<TeamMember>(FindObjectsSortMode.None))
         {
             if (mem == null)
                 continue;

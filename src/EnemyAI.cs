@@ -179,7 +179,7 @@ public class EnemyAI : MonoBehaviour
         System.Func<Transform, bool> inReach = t => Vector3.Distance(transform.position, t.position) <= kickRange
             && LineOfSight.HasLOS(transform, t, eyeHeight, 0.9f);
 
-        var dps = Object.FindObjectsByType<DpsCombat>();
+        var dps = Object.FindObjectsByType<DpsCombat>(FindObjectsSortMode.None);
         foreach (var d in dps)
         {
             if (d == null || !d.enabled || !d.IsCasting || !inReach(d.transform)) continue;
@@ -191,7 +191,7 @@ public class EnemyAI : MonoBehaviour
         }
         if (target == null)
         {
-            var healers = Object.FindObjectsByType<HealerCombat>();
+            var healers = Object.FindObjectsByType<HealerCombat>(FindObjectsSortMode.None);
             foreach (var h in healers)
             {
                 if (h == null || !h.enabled || !h.IsCasting || !inReach(h.transform)) continue;
@@ -218,7 +218,7 @@ public class EnemyAI : MonoBehaviour
         Health best = null;
         float bestScore = float.MaxValue;
 
-        var members = Object.FindObjectsByType<TeamMember>();
+        var members = Object.FindObjectsByType<TeamMember>(FindObjectsSortMode.None);
         foreach (var tm in members)
         {
             if (tm.team != myTeam) continue;

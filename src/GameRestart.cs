@@ -38,7 +38,7 @@ public class GameRestart : MonoBehaviour
         // Restores normal speed in case the round ended paused or slowed.
         Time.timeScale = 1f;
 
-        foreach (SpellProjectile projectile in FindObjectsByType<SpellProjectile>())
+        foreach (SpellProjectile projectile in FindObjectsByType<SpellProjectile>(FindObjectsSortMode.None))
         {
             if (projectile != null)
             {

@@ -180,7 +180,7 @@ public class GameSession : MonoBehaviour
         Transform player = move != null ? move.transform : null;
         if (player == null)
         {
-            foreach (NetworkPlayerController net in FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude))
+            foreach (NetworkPlayerController net in FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
             {
                 if (net != null && net.IsOwner)
                 {

@@ -142,7 +142,7 @@ public class HealerAI : MonoBehaviour
     private void UpdateDamageMemory()
     {
         TeamId team = _team != null ? _team.team : TeamId.Player;
-        foreach (TeamMember tm in Object.FindObjectsByType<TeamMember>())
+        foreach (TeamMember tm in Object.FindObjectsByType<TeamMember>(FindObjectsSortMode.None))
         {
             if (tm.team != team) continue;
             Health h = tm.GetComponent<Health>();
@@ -175,7 +175,7 @@ public class HealerAI : MonoBehaviour
     private void FindFollowTarget()
     {
         TeamId team = _team != null ? _team.team : TeamId.Player;
-        foreach (TeamMember tm in Object.FindObjectsByType<TeamMember>())
+        foreach (TeamMember tm in Object.FindObjectsByType<TeamMember>(FindObjectsSortMode.None))
         {
             if (tm.team != team) continue;
             // Only the player of the same team (Player role or PlayerMove) is followed; the first one found wins.
@@ -374,7 +374,7 @@ public class HealerAI : MonoBehaviour
         TeamId team = _team != null ? _team.team : TeamId.Player;
         Health best = null;
         float bestMissing = 0f;
-        foreach (TeamMember tm in Object.FindObjectsByType<TeamMember>())
+        foreach (TeamMember tm in Object.FindObjectsByType<TeamMember>(FindObjectsSortMode.None))
         {
             if (tm.team != team) continue;
             Health h = tm.GetComponent<Health>();
@@ -396,7 +396,7 @@ public class HealerAI : MonoBehaviour
         TeamId team = _team != null ? _team.team : TeamId.Player;
         Health best = null;
         float bestScore = float.MinValue;
-        foreach (TeamMember tm in Object.FindObjectsByType<TeamMember>())
+        foreach (TeamMember tm in Object.FindObjectsByType<TeamMember>(FindObjectsSortMode.None))
         {
             if (tm.team != team) continue;
             Health h = tm.GetComponent<Health>();

@@ -21,7 +21,7 @@ public class HubBootstrap : MonoBehaviour
     /// <summary>Removes the players PlayerFactory made locally, leaving the networked one.</summary>
     public static void DestroyLocalFactoryPlayers()
     {
-        foreach (var p in FindObjectsByType<PlayerMove>(FindObjectsInactive.Include))
+        foreach (var p in FindObjectsByType<PlayerMove>(FindObjectsInactive.Include, FindObjectsSortMode.None))
         {
             if (p != null && p.GetComponent<NetworkPlayerController>() == null)
                 Destroy(p.gameObject);
@@ -35,7 +35,7 @@ public class HubBootstrap : MonoBehaviour
         ThirdPersonCamera follow = cam != null ? cam.GetComponent<ThirdPersonCamera>() : null;
         if (follow == null)
             return;
-        foreach (var p in FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude))
+        foreach (var p in FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
         {
             if (p != null && p.IsOwner)
             {

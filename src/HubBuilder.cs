@@ -353,7 +353,7 @@ public class HubBuilder : MonoBehaviour
         foreach (Transform x in GetComponentsInChildren<Transform>(true)) trySeat(x);
         // Scene roots are also checked, so landmarks placed outside HubRoot are seated too.
         // Inactive objects are excluded here but included in this object's own children above.
-        foreach (Transform t in UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsInactive.Exclude))
+        foreach (Transform t in UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
         {
             if (t != null && t.parent == null) trySeat(t);
         }
@@ -646,7 +646,7 @@ public class HubBuilder : MonoBehaviour
     {
         // The first directional light found is styled; torch point lights are left unchanged.
         Light sun = null;
-        foreach (Light l in FindObjectsByType<Light>())
+        foreach (Light l in FindObjectsByType<Light>(FindObjectsSortMode.None))
             if (sun == null && l.type == LightType.Directional) sun = l;
         if (sun != null)
         {

@@ -34,7 +34,7 @@ public static class HubGround
     {
         int n = 0;
         // Includes inactive objects so proxies hidden at load are still covered.
-        foreach (Transform t in Object.FindObjectsByType<Transform>(FindObjectsInactive.Include))
+        foreach (Transform t in Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None))
         {
             if (t == null || t.name != "_ColosseumProxy") continue;
             Collider[] cols = t.GetComponentsInChildren<Collider>(true);
@@ -53,7 +53,7 @@ public static class HubGround
     public static int RemoveWalkColliderSpam()
     {
         int n = 0;
-        foreach (Transform t in Object.FindObjectsByType<Transform>(FindObjectsInactive.Include))
+        foreach (Transform t in Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None))
         {
             if (t == null || t.name != WalkCollidersName) continue;
             ArtLibrary.DestroyCompat(t.gameObject);
@@ -69,7 +69,7 @@ public static class HubGround
         int n = 0;
         // Walks each MeshCollider's parent chain; any ancestor, or the collider's own object,
         // whose name contains "Meshy" or "Colosseum" (any case) marks it for removal.
-        foreach (MeshCollider mc in Object.FindObjectsByType<MeshCollider>(FindObjectsInactive.Include))
+        foreach (MeshCollider mc in Object.FindObjectsByType<MeshCollider>(FindObjectsInactive.Include, FindObjectsSortMode.None))
         {
             if (mc == null) continue;
             Transform walk = mc.transform;

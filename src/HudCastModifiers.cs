@@ -166,7 +166,7 @@ public static class HudCastModifiers
         if (hSelf != null) list.Add(hSelf);
 
         var members = new List<Health>();
-        TeamMember[] all = UnityEngine.Object.FindObjectsByType<TeamMember>();
+        TeamMember[] all = UnityEngine.Object.FindObjectsByType<TeamMember>(FindObjectsSortMode.None);
         for (int i = 0; i < all.Length; i++)
         {
             TeamMember m = all[i];

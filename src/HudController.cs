@@ -529,7 +529,7 @@ public class HudController : MonoBehaviour
     {
         var units = new List<Health>();
         var myNet = GetComponent<NetworkPlayerController>();
-        foreach (TeamMember tm in FindObjectsByType<TeamMember>())
+        foreach (TeamMember tm in FindObjectsByType<TeamMember>(FindObjectsSortMode.None))
         {
             Health hp = tm.GetComponent<Health>();
             if (hp == null || hp.IsDead || tm.gameObject == gameObject || (allies ? !tm.IsAlly : !tm.IsEnemy))

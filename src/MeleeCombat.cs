@@ -375,7 +375,7 @@ public class MeleeCombat : MonoBehaviour
         PulseWeaponAttack();
         int hits = 0;
         // Scans every Health in the scene each cast; cost grows with unit count.
-        Health[] all = FindObjectsByType<Health>();
+        Health[] all = FindObjectsByType<Health>(FindObjectsSortMode.None);
         for (int i = 0; i < all.Length; i++)
         {
             Health h = all[i];

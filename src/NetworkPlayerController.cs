@@ -109,7 +109,7 @@ public class NetworkPlayerController : NetworkBehaviour
             }
 
             NetworkPlayerController[] players = FindObjectsByType<NetworkPlayerController>(
-                FindObjectsInactive.Exclude);
+                FindObjectsInactive.Exclude, FindObjectsSortMode.None);
             for (int i = 0; i < players.Length; i++)
             {
                 NetworkPlayerController p = players[i];
@@ -327,7 +327,7 @@ public class NetworkPlayerController : NetworkBehaviour
         {
             BroadcastPartySystem(partyId, "Party ontbonden.");
             NetworkPlayerController[] all = FindObjectsByType<NetworkPlayerController>(
-                FindObjectsInactive.Exclude);
+                FindObjectsInactive.Exclude, FindObjectsSortMode.None);
             for (int i = 0; i < all.Length; i++)
             {
                 NetworkPlayerController m = all[i];
@@ -344,7 +344,7 @@ public class NetworkPlayerController : NetworkBehaviour
     private void BroadcastPartySystem(int partyId, string msg)
     {
         NetworkPlayerController[] all = FindObjectsByType<NetworkPlayerController>(
-            FindObjectsInactive.Exclude);
+            FindObjectsInactive.Exclude, FindObjectsSortMode.None);
         for (int i = 0; i < all.Length; i++)
         {
             NetworkPlayerController p = all[i];
@@ -640,7 +640,7 @@ public class NetworkPlayerController : NetworkBehaviour
     public static NetworkPlayerController FindByClientId(int clientId)
     {
         NetworkPlayerController[] all = FindObjectsByType<NetworkPlayerController>(
-            FindObjectsInactive.Exclude);
+            FindObjectsInactive.Exclude, FindObjectsSortMode.None);
         for (int i = 0; i < all.Length; i++)
         {
             NetworkPlayerController p = all[i];
@@ -655,7 +655,7 @@ public class NetworkPlayerController : NetworkBehaviour
     public static NetworkPlayerController LocalOwner()
     {
         NetworkPlayerController[] all = FindObjectsByType<NetworkPlayerController>(
-            FindObjectsInactive.Exclude);
+            FindObjectsInactive.Exclude, FindObjectsSortMode.None);
         for (int i = 0; i < all.Length; i++)
         {
             NetworkPlayerController p = all[i];
@@ -839,8 +839,8 @@ public class NetworkPlayerController : NetworkBehaviour
 
             bool arena = SceneFlow.IsArena;
             ApplyAppearanceLocal(ownName, race, pc);
-            ClassLoadout loadout = GetComponent<ClassLoadout>()
-                ?? gameObject.AddComponent<ClassLoadout>();
+            ClassLoadout loadout = TryGetComponent(out ClassLoadout own)
+                ? own : gameObject.AddComponent<ClassLoadout>();
             loadout.Apply(pc, arena);
 
             TryPushLocalAppearance();
@@ -889,7 +889,7 @@ public class NetworkPlayerController : NetworkBehaviour
         if (!InstanceFinderReady())
             return;
         NetworkPlayerController[] all = FindObjectsByType<NetworkPlayerController>(
-            FindObjectsInactive.Exclude);
+            FindObjectsInactive.Exclude, FindObjectsSortMode.None);
         for (int i = 0; i < all.Length; i++)
         {
             NetworkPlayerController p = all[i];
@@ -1111,8 +1111,8 @@ public class NetworkPlayerController : NetworkBehaviour
 
         if (IsOwner && PlayerClassInfo.IsPlayable(playerClass))
         {
-            ClassLoadout loadout = GetComponent<ClassLoadout>()
-                ?? gameObject.AddComponent<ClassLoadout>();
+            ClassLoadout loadout = TryGetComponent(out ClassLoadout own)
+                ? own : gameObject.AddComponent<ClassLoadout>();
             if (loadout.CurrentClass != playerClass)
                 loadout.Apply(playerClass, SceneFlow.IsArena);
         }

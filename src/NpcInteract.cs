@@ -30,7 +30,7 @@ public class NpcInteract : MonoBehaviour
     {
         bool closed = false;
         foreach (var npc in Object.FindObjectsByType<NpcInteract>(
-                     FindObjectsInactive.Exclude))
+                     FindObjectsInactive.Exclude, FindObjectsSortMode.None))
         {
             // Objects destroyed during the loop compare equal to null in Unity and are skipped.
             if (npc == null || !npc._dialogueOpen) continue;
@@ -105,7 +105,7 @@ public class NpcInteract : MonoBehaviour
         if (solo != null) return solo.transform;
 
         foreach (var c in Object.FindObjectsByType<NetworkPlayerController>(
-                     FindObjectsInactive.Exclude))
+                     FindObjectsInactive.Exclude, FindObjectsSortMode.None))
         {
             if (c != null && c.IsOwner)
                 return c.transform;

@@ -92,7 +92,7 @@ public class DuelFlagMarker : MonoBehaviour
 
     public static void ClearAll()
     {
-        var flags = Object.FindObjectsByType<DuelFlagMarker>(FindObjectsInactive.Exclude);
+        var flags = Object.FindObjectsByType<DuelFlagMarker>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
         for (int i = 0; i < flags.Length; i++)
         {
             if (flags[i] != null)

@@ -266,7 +266,7 @@ public class PlayerSocialUI : MonoBehaviour
         // above the pivot, projects within 36 pixels of the click, preferring the closest.
         NetworkPlayerController best = null;
         float bestDist = 36f;
-        var players = Object.FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude);
+        var players = Object.FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
         foreach (var p in players)
         {
             if (p == null || p.IsOwner) continue;

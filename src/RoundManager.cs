@@ -59,7 +59,7 @@ public class RoundManager : MonoBehaviour
     {
         int alive = 0;
         // Inactive objects are excluded, so disabled members count as neither alive nor seen.
-        TeamMember[] members = Object.FindObjectsByType<TeamMember>(FindObjectsInactive.Exclude);
+        TeamMember[] members = Object.FindObjectsByType<TeamMember>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
         for (int i = 0; i < members.Length; i++)
         {
             TeamMember member = members[i];
@@ -134,13 +134,13 @@ public class RoundManager : MonoBehaviour
         if (autoAttack != null)
             autoAttack.enabled = false;
 
-        EnemyAI[] enemies = Object.FindObjectsByType<EnemyAI>();
+        EnemyAI[] enemies = Object.FindObjectsByType<EnemyAI>(FindObjectsSortMode.None);
         for (int i = 0; i < enemies.Length; i++)
         {
             enemies[i].enabled = false;
         }
 
-        HealerAI[] healers = Object.FindObjectsByType<HealerAI>();
+        HealerAI[] healers = Object.FindObjectsByType<HealerAI>(FindObjectsSortMode.None);
         for (int i = 0; i < healers.Length; i++)
         {
             healers[i].enabled = false;
@@ -160,7 +160,7 @@ public class RoundManager : MonoBehaviour
         // Restores normal time, as the scoreboard flow may leave the time scale changed.
         Time.timeScale = 1f;
 
-        CombatStatsTracker[] trackers = Object.FindObjectsByType<CombatStatsTracker>();
+        CombatStatsTracker[] trackers = Object.FindObjectsByType<CombatStatsTracker>(FindObjectsSortMode.None);
         for (int i = 0; i < trackers.Length; i++)
             trackers[i].ResetRound();
     }

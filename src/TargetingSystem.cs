@@ -157,7 +157,7 @@ public class TargetingSystem : MonoBehaviour
     {
         Health best = null;
         float bestScreenDist = maxPixels;
-        NetworkPlayerController[] players = FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude);
+        NetworkPlayerController[] players = FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
         for (int i = 0; i < players.Length; i++)
         {
             NetworkPlayerController np = players[i];
@@ -200,7 +200,7 @@ public class TargetingSystem : MonoBehaviour
         Health best = null;
         float bestScreenDist = maxPixels;
 
-        TeamMember[] members = FindObjectsByType<TeamMember>();
+        TeamMember[] members = FindObjectsByType<TeamMember>(FindObjectsSortMode.None);
         for (int i = 0; i < members.Length; i++)
         {
             Health h = members[i].GetComponent<Health>();
@@ -253,7 +253,7 @@ public class TargetingSystem : MonoBehaviour
     private void RebuildCycleListStable()
     {
         _cycleList.Clear();
-        TeamMember[] members = FindObjectsByType<TeamMember>();
+        TeamMember[] members = FindObjectsByType<TeamMember>(FindObjectsSortMode.None);
         for (int i = 0; i < members.Length; i++)
         {
             Health h = members[i].GetComponent<Health>();

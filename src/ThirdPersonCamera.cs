@@ -86,7 +86,7 @@ public class ThirdPersonCamera : MonoBehaviour
     {
         if (target == null)
         {
-            NetworkPlayerController[] players = FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude);
+            NetworkPlayerController[] players = FindObjectsByType<NetworkPlayerController>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
             for (int i = 0; i < players.Length; i++)
             {
                 if (players[i] != null && players[i].IsOwner)

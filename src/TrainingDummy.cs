@@ -54,7 +54,7 @@ public class TrainingDummy : MonoBehaviour
 
     private static TrainingDummy FindNamed(string objectName)
     {
-        TrainingDummy[] all = FindObjectsByType<TrainingDummy>(FindObjectsInactive.Include);
+        TrainingDummy[] all = FindObjectsByType<TrainingDummy>(FindObjectsInactive.Include, FindObjectsSortMode.None);
         for (int i = 0; i < all.Length; i++)
         {
             TrainingDummy d = all[i];
@@ -70,7 +70,7 @@ public class TrainingDummy : MonoBehaviour
         TrainingDummy best = null;
         float bestDist = radius;
 
-        TrainingDummy[] all = FindObjectsByType<TrainingDummy>(FindObjectsInactive.Include);
+        TrainingDummy[] all = FindObjectsByType<TrainingDummy>(FindObjectsInactive.Include, FindObjectsSortMode.None);
         for (int i = 0; i < all.Length; i++)
         {
             TrainingDummy candidate = all[i];

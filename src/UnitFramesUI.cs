@@ -131,7 +131,7 @@ public class UnitFramesUI : MonoBehaviour
         if (_targeting == null)
             _targeting = GetComponent<TargetingSystem>();
 
-        foreach (TeamMember tm in FindObjectsByType<TeamMember>())
+        foreach (TeamMember tm in FindObjectsByType<TeamMember>(FindObjectsSortMode.None))
         {
             if (tm == null)
                 continue;
@@ -171,7 +171,7 @@ public class UnitFramesUI : MonoBehaviour
         else
         {
             NetworkPlayerController myNet = GetComponent<NetworkPlayerController>();
-            foreach (TeamMember tm in FindObjectsByType<TeamMember>())
+            foreach (TeamMember tm in FindObjectsByType<TeamMember>(FindObjectsSortMode.None))
             {
                 if (!tm.IsAlly || tm.gameObject == gameObject)
                     continue;
@@ -503,7 +503,7 @@ public class UnitFramesUI : MonoBehaviour
             return;
         }
 
-        TeamMember[] all = FindObjectsByType<TeamMember>();
+        TeamMember[] all = FindObjectsByType<TeamMember>(FindObjectsSortMode.None);
         float yet = _enemyListPos.y + 24f;
 
         foreach (TeamMember tm in all)

@@ -110,13 +110,8 @@ namespace UnityEngine
             destroyed = false;
         }
 
-        public static T[] FindObjectsByType<T>() where T : Object => Engine.FindAll<T>(false).ToArray();
-
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object =>
             Engine.FindAll<T>(false).ToArray();
-
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive) where T : Object =>
-            Engine.FindAll<T>(inactive == FindObjectsInactive.Include).ToArray();
 
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object =>
             Engine.FindAll<T>(inactive == FindObjectsInactive.Include).ToArray();
