@@ -397,9 +397,8 @@ public class ArenaBuilder : MonoBehaviour
     {
         // The first directional Light found is styled; point lights such as the torches are left
         // unchanged.
-        Light lights = null;
-        foreach (var l in FindObjectsByType<Light>(FindObjectsSortMode.None))
-            if (lights == null && l.type == LightType.Directional) lights = l;
+        Light lights = System.Array.Find(FindObjectsByType<Light>(FindObjectsSortMode.None),
+            l => l.type == LightType.Directional);
         if (lights != null)
         {
             lights.color = new Color(1f, 0.86f, 0.65f);

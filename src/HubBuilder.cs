@@ -645,9 +645,8 @@ public class HubBuilder : MonoBehaviour
     private void StyleLighting()
     {
         // The first directional light found is styled; torch point lights are left unchanged.
-        Light sun = null;
-        foreach (Light l in FindObjectsByType<Light>(FindObjectsSortMode.None))
-            if (sun == null && l.type == LightType.Directional) sun = l;
+        Light sun = System.Array.Find(FindObjectsByType<Light>(FindObjectsSortMode.None),
+            l => l.type == LightType.Directional);
         if (sun != null)
         {
             sun.color = new Color(1f, 0.93f, 0.78f);
