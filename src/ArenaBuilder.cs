@@ -397,14 +397,14 @@ public class ArenaBuilder : MonoBehaviour
     {
         // The first directional Light found is styled; point lights such as the torches are left
         // unchanged.
-        Light lights = System.Array.Find(FindObjectsByType<Light>(FindObjectsSortMode.None),
+        Light sun = System.Array.Find(FindObjectsByType<Light>(FindObjectsSortMode.None),
             l => l.type == LightType.Directional);
-        if (lights != null)
+        if (sun != null)
         {
-            lights.color = new Color(1f, 0.86f, 0.65f);
-            lights.intensity = 1.5f;
-            lights.transform.rotation = Quaternion.Euler(36f, -45f, 0f);
-            lights.shadows = LightShadows.Soft;
+            sun.color = new Color(1f, 0.86f, 0.65f);
+            sun.intensity = 1.5f;
+            sun.transform.rotation = Quaternion.Euler(36f, -45f, 0f);
+            sun.shadows = LightShadows.Soft;
         }
 
         // Ambient and fog settings are global to the scene and persist until something else
