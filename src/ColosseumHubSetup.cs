@@ -205,18 +205,18 @@ public class ColosseumHubSetup : MonoBehaviour
 
         // The rings shrink to fit: with usable = 6 and 3 rings, each ring gets 2 instead of the
         // default 2.6.
-        float haul = ringWidth;
-        if (haul * ringCount > usable)
-            haul = usable / Mathf.Max(1, ringCount);
+        float ringStep = ringWidth;
+        if (ringStep * ringCount > usable)
+            ringStep = usable / Mathf.Max(1, ringCount);
 
         // The pit floor is made 0.5 wider than the pit radius so it tucks under the first ring.
         CreatePitFloor(root.transform, pitR + 0.5f);
 
         for (int r = 0; r < ringCount; r++)
         {
-            float inner = pitR + r * haul;
+            float inner = pitR + r * ringStep;
             // Each ring covers 90% of its slot, leaving a gap before the next tier.
-            float outer = inner + haul * 0.9f;
+            float outer = inner + ringStep * 0.9f;
             float topWorld = 0f + (r + 1) * tierRise;
 
             CreateRing(root.transform, inner, outer, topWorld, 0.22f, ringSegments,
@@ -231,10 +231,10 @@ public class ColosseumHubSetup : MonoBehaviour
             float yaw = (360f / stairBanks) * bank + 15f;
             for (int tier = 0; tier < ringCount; tier++)
             {
-                float rad = pitR + tier * haul + haul * 0.35f;
+                float rad = pitR + tier * ringStep + ringStep * 0.35f;
                 float baseTop = 0f + tier * tierRise;
                 CreateStairFlight(root.transform, rad, yaw, baseTop, stepH, stepsPerFlight,
-                    haul * 0.7f, $"Stair_{bank}_L{tier}");
+                    ringStep * 0.7f, $"Stair_{bank}_L{tier}");
             }
         }
 
