@@ -109,16 +109,16 @@ public class HubBuilder : MonoBehaviour
         _nature = transform.Find("03_Nature");
         _props = transform.Find("04_Props");
         _npcs = transform.Find("05_NPCs");
-        Transform awD = transform.Find("PlayerSpawn_Dawn");
-        Transform awK = transform.Find("PlayerSpawn_Dusk");
+        Transform dawnSpawn = transform.Find("PlayerSpawn_Dawn");
+        Transform duskSpawn = transform.Find("PlayerSpawn_Dusk");
         // Spawn priority: Dawn first, then Dusk, then a legacy "PlayerSpawn", then the first
         // nested child whose name starts with "PlayerSpawn".
-        if (awD != null) _spawn = awD;
-        else if (awK != null) _spawn = awK;
+        if (dawnSpawn != null) _spawn = dawnSpawn;
+        else if (duskSpawn != null) _spawn = duskSpawn;
         else
         {
-            Transform aw = transform.Find("PlayerSpawn");
-            if (aw != null) _spawn = aw;
+            Transform legacySpawn = transform.Find("PlayerSpawn");
+            if (legacySpawn != null) _spawn = legacySpawn;
             else
             {
                 foreach (Transform x in GetComponentsInChildren<Transform>())
@@ -546,25 +546,25 @@ public class HubBuilder : MonoBehaviour
         if (_npcs == null) _npcs = Folder("05_NPCs");
         if (_npcs == null) return;
 
-        Transform sd = transform.Find("PlayerSpawn_Dawn");
-        Transform sk = transform.Find("PlayerSpawn_Dusk");
-        if (sd != null)
+        Transform dawnSpawn = transform.Find("PlayerSpawn_Dawn");
+        Transform duskSpawn = transform.Find("PlayerSpawn_Dusk");
+        if (dawnSpawn != null)
         {
             // The dummy sits 8.5 and 4.5 units from its spawn, and EnsureNamed keys on the name so
             // repeated calls do not stack dummies.
-            Vector3 p = sd.position + new Vector3(8.5f, 0f, 4.5f);
+            Vector3 p = dawnSpawn.position + new Vector3(8.5f, 0f, 4.5f);
             p.y = GroundPlane.GroundY;
             TrainingDummy.EnsureNamed(_npcs, "TrainingDummy_Dawn", p);
         }
-        if (sk != null)
+        if (duskSpawn != null)
         {
-            Vector3 p2 = sk.position + new Vector3(8.5f, 0f, 4.5f);
+            Vector3 p2 = duskSpawn.position + new Vector3(8.5f, 0f, 4.5f);
             p2.y = GroundPlane.GroundY;
             TrainingDummy.EnsureNamed(_npcs, "TrainingDummy_Dusk", p2);
         }
         EnsureTownNpcsCombat();
         // Legacy single hub dummy when no faction spawns exist yet.
-        if (sd == null && sk == null && _npcs.GetComponentInChildren<TrainingDummy>() == null)
+        if (dawnSpawn == null && duskSpawn == null && _npcs.GetComponentInChildren<TrainingDummy>() == null)
             TrainingDummy.EnsureNamed(_npcs, "TrainingDummy", new Vector3(8.5f, GroundPlane.GroundY, -2.5f));
     }
 
