@@ -47,8 +47,8 @@ public class HubTownNpc : MonoBehaviour
     public bool IsHostileTo(GameObject attacker)
     {
         if (attacker == null || _dead) return false;
-        NetworkPlayerController npc = attacker.GetComponent<NetworkPlayerController>();
-        if (npc != null) return !FactionRules.SameFaction(npc.Faction, townFaction);
+        NetworkPlayerController player = attacker.GetComponent<NetworkPlayerController>();
+        if (player != null) return !FactionRules.SameFaction(player.Faction, townFaction);
         GameSession gs = GameSession.Instance;
         return gs != null && !FactionRules.SameFaction(gs.Faction, townFaction);
     }
