@@ -812,11 +812,11 @@ public class UnitAnimDriver : MonoBehaviour
         var motor = _netPlayer != null ? _netPlayer.GetComponent<NetworkPlayerMotor>() : null;
         // True when there is no motor or its spawn grace has ended, so no jump pose plays while
         // spawning.
-        bool spawnGrace = motor == null || !motor.SpawnGraceActive;
+        bool pastSpawnGrace = motor == null || !motor.SpawnGraceActive;
 
         string target;
         bool force = false;
-        if (spawnGrace && !grounded && !string.IsNullOrEmpty(_jump))
+        if (pastSpawnGrace && !grounded && !string.IsNullOrEmpty(_jump))
         {
             target = _jump;
             // The jump restarts only on takeoff; while airborne it keeps playing and holds its
