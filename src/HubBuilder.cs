@@ -148,8 +148,8 @@ public class HubBuilder : MonoBehaviour
                 transform.Find("PlayerSpawn_Dawn") == null)
             {
                 GroundPlane.RecreateCube(_ground, "Grass", new Vector3(80f, 1f, 80f), _grass, 0f);
-                GroundPlane.RecreateCube(_ground, "Plaza", new Vector3(24f, 0.06f, 24f), _cobble, GroundPlane.OverlayTopY);
-                GroundPlane.RecreateCube(_ground, "Path", new Vector3(4.5f, 0.06f, 18f),
+                GroundPlane.RecreateCube(_ground, "Plaza", new Vector3(24f, GroundPlane.OverlayThickness, 24f), _cobble, GroundPlane.OverlayTopY);
+                GroundPlane.RecreateCube(_ground, "Path", new Vector3(4.5f, GroundPlane.OverlayThickness, 18f),
                     ArtLibrary.LitMaterial(new Color(0.55f, 0.50f, 0.42f), ArtLibrary.LoadTexture("Arena/Textures/cobblestone"), 0.2f),
                     GroundPlane.RoadTopY);
                 Transform path = _ground.Find("Path");
@@ -257,7 +257,7 @@ public class HubBuilder : MonoBehaviour
             Vector3 s = g.localScale;
             // Overlay slabs are capped at 0.06 thick, so a slab scaled thicker is flattened before
             // its top is placed.
-            if (s.y > 0.061f) s.y = 0.06f;
+            if (s.y > 0.061f) s.y = GroundPlane.OverlayThickness;
             GroundPlane.PlaceCubeTopAt(g, GroundPlane.TopYForGroundName(n), s);
             Collider oldCol = g.GetComponent<Collider>();
             // The slab collider is turned off, so players stand on WalkFloor and not on
@@ -416,7 +416,7 @@ public class HubBuilder : MonoBehaviour
         GroundPlane.RecreateCube(_ground, "Grass", new Vector3(500f, 1f, 500f), _grass, 0f);
         Material roadMat = ArtLibrary.LitMaterial(new Color(0.42f, 0.36f, 0.28f), ArtLibrary.LoadTexture("Arena/Textures/cobblestone"), 0.2f);
         // Center arterial road + PvP islands (Dawn west / Dusk east).
-        GroundPlane.RecreateCube(_ground, "NoMansLand", new Vector3(36f, 0.06f, 70f), roadMat, GroundPlane.OverlayTopY);
+        GroundPlane.RecreateCube(_ground, "NoMansLand", new Vector3(36f, GroundPlane.OverlayThickness, 70f), roadMat, GroundPlane.OverlayTopY);
         Transform nml = _ground.Find("NoMansLand");
         // Centred at the origin; the towns sit at x = ±55 with 24-wide plazas, leaving a 36-wide
         // strip between them.
@@ -426,7 +426,7 @@ public class HubBuilder : MonoBehaviour
         BuildFactionTown(FactionId.Dusk, new Vector3(55f, 0f, 0f), new Color(0.75f, 0.2f, 0.15f));
 
         // Cross-road linking both towns.
-        GroundPlane.RecreateCube(_ground, "CrossRoad", new Vector3(110f, 0.06f, 4.5f),
+        GroundPlane.RecreateCube(_ground, "CrossRoad", new Vector3(110f, GroundPlane.OverlayThickness, 4.5f),
             ArtLibrary.LitMaterial(new Color(0.5f, 0.45f, 0.38f), ArtLibrary.LoadTexture("Arena/Textures/cobblestone"), 0.2f), GroundPlane.RoadTopY);
         Transform cr = _ground.Find("CrossRoad");
         if (cr != null) GroundPlane.PlaceCubeTopAt(cr, GroundPlane.RoadTopY, cr.localScale);
@@ -451,7 +451,7 @@ public class HubBuilder : MonoBehaviour
 
         string tag = FactionRules.DisplayName(faction);
         // Central plaza on its own overlay slab
-        GroundPlane.RecreateCube(_ground, "Plaza_" + tag, new Vector3(24f, 0.06f, 24f), _cobble, GroundPlane.OverlayTopY);
+        GroundPlane.RecreateCube(_ground, "Plaza_" + tag, new Vector3(24f, GroundPlane.OverlayThickness, 24f), _cobble, GroundPlane.OverlayTopY);
         Transform plaza = _ground.Find("Plaza_" + tag);
         if (plaza != null) { plaza.position = center; GroundPlane.PlaceCubeTopAt(plaza, GroundPlane.OverlayTopY, plaza.localScale); }
 
