@@ -109,16 +109,16 @@ public class HubBuilder : MonoBehaviour
         _nature = transform.Find("03_Nature");
         _props = transform.Find("04_Props");
         _npcs = transform.Find("05_NPCs");
-        Transform awD = transform.Find("PlayerSpawn_Dawn");
-        Transform awK = transform.Find("PlayerSpawn_Dusk");
+        Transform dawnSpawn = transform.Find("PlayerSpawn_Dawn");
+        Transform duskSpawn = transform.Find("PlayerSpawn_Dusk");
         // Spawn priority: Dawn first, then Dusk, then a legacy "PlayerSpawn", then the first
         // nested child whose name starts with "PlayerSpawn".
-        if (awD != null) _spawn = awD;
-        else if (awK != null) _spawn = awK;
+        if (dawnSpawn != null) _spawn = dawnSpawn;
+        else if (duskSpawn != null) _spawn = duskSpawn;
         else
         {
-            Transform aw = transform.Find("PlayerSpawn");
-            if (aw != null) _spawn = aw;
+            Transform legacySpawn = transform.Find("PlayerSpawn");
+            if (legacySpawn != null) _spawn = legacySpawn;
             else
             {
                 foreach (Transform x in GetComponentsInChildren<Transform>())
@@ -148,8 +148,8 @@ public class HubBuilder : MonoBehaviour
                 transform.Find("PlayerSpawn_Dawn") == null)
             {
                 GroundPlane.RecreateCube(_ground, "Grass", new Vector3(80f, 1f, 80f), _grass, 0f);
-                GroundPlane.RecreateCube(_ground, "Plaza", new Vector3(24f, 0.06f, 24f), _cobble, GroundPlane.OverlayTopY);
-                GroundPlane.RecreateCube(_ground, "Path", new Vector3(4.5f, 0.06f, 18f),
+                GroundPlane.RecreateCube(_ground, "Plaza", new Vector3(24f, GroundPlane.OverlayThickness, 24f), _cobble, GroundPlane.OverlayTopY);
+                GroundPlane.RecreateCube(_ground, "Path", new Vector3(4.5f, GroundPlane.OverlayThickness, 18f),
                     ArtLibrary.LitMaterial(new Color(0.55f, 0.50f, 0.42f), ArtLibrary.LoadTexture("Arena/Textures/cobblestone"), 0.2f),
                     GroundPlane.RoadTopY);
                 Transform path = _ground.Find("Path");
@@ -257,7 +257,7 @@ public class HubBuilder : MonoBehaviour
             Vector3 s = g.localScale;
             // Overlay slabs are capped at 0.06 thick, so a slab scaled thicker is flattened before
             // its top is placed.
-            if (s.y > 0.061f) s.y = 0.06f;
+            if (s.y > 0.061f) s.y = GroundPlane.OverlayThickness;
             GroundPlane.PlaceCubeTopAt(g, GroundPlane.TopYForGroundName(n), s);
             Collider oldCol = g.GetComponent<Collider>();
             // The slab collider is turned off, so players stand on WalkFloor and not on
@@ -416,7 +416,7 @@ public class HubBuilder : MonoBehaviour
         GroundPlane.RecreateCube(_ground, "Grass", new Vector3(500f, 1f, 500f), _grass, 0f);
         Material roadMat = ArtLibrary.LitMaterial(new Color(0.42f, 0.36f, 0.28f), ArtLibrary.LoadTexture("Arena/Textures/cobblestone"), 0.2f);
         // Center arterial road + PvP islands (Dawn west / Dusk east).
-        GroundPlane.RecreateCube(_ground, "NoMansLand", new Vector3(36f, 0.06f, 70f), roadMat, GroundPlane.OverlayTopY);
+        GroundPlane.RecreateCube(_ground, "NoMansLand", new Vector3(36f, GroundPlane.OverlayThickness, 70f), roadMat, GroundPlane.OverlayTopY);
         Transform nml = _ground.Find("NoMansLand");
         // Centred at the origin; the towns sit at x = ±55 with 24-wide plazas, leaving a 36-wide
         // strip between them.
@@ -426,7 +426,7 @@ public class HubBuilder : MonoBehaviour
         BuildFactionTown(FactionId.Dusk, new Vector3(55f, 0f, 0f), new Color(0.75f, 0.2f, 0.15f));
 
         // Cross-road linking both towns.
-        GroundPlane.RecreateCube(_ground, "CrossRoad", new Vector3(110f, 0.06f, 4.5f),
+        GroundPlane.RecreateCube(_ground, "CrossRoad", new Vector3(110f, GroundPlane.OverlayThickness, 4.5f),
             ArtLibrary.LitMaterial(new Color(0.5f, 0.45f, 0.38f), ArtLibrary.LoadTexture("Arena/Textures/cobblestone"), 0.2f), GroundPlane.RoadTopY);
         Transform cr = _ground.Find("CrossRoad");
         if (cr != null) GroundPlane.PlaceCubeTopAt(cr, GroundPlane.RoadTopY, cr.localScale);
@@ -451,7 +451,7 @@ public class HubBuilder : MonoBehaviour
 
         string tag = FactionRules.DisplayName(faction);
         // Central plaza on its own overlay slab
-        GroundPlane.RecreateCube(_ground, "Plaza_" + tag, new Vector3(24f, 0.06f, 24f), _cobble, GroundPlane.OverlayTopY);
+        GroundPlane.RecreateCube(_ground, "Plaza_" + tag, new Vector3(24f, GroundPlane.OverlayThickness, 24f), _cobble, GroundPlane.OverlayTopY);
         Transform plaza = _ground.Find("Plaza_" + tag);
         if (plaza != null) { plaza.position = center; GroundPlane.PlaceCubeTopAt(plaza, GroundPlane.OverlayTopY, plaza.localScale); }
 
@@ -546,25 +546,25 @@ public class HubBuilder : MonoBehaviour
         if (_npcs == null) _npcs = Folder("05_NPCs");
         if (_npcs == null) return;
 
-        Transform sd = transform.Find("PlayerSpawn_Dawn");
-        Transform sk = transform.Find("PlayerSpawn_Dusk");
-        if (sd != null)
+        Transform dawnSpawn = transform.Find("PlayerSpawn_Dawn");
+        Transform duskSpawn = transform.Find("PlayerSpawn_Dusk");
+        if (dawnSpawn != null)
         {
             // The dummy sits 8.5 and 4.5 units from its spawn, and EnsureNamed keys on the name so
             // repeated calls do not stack dummies.
-            Vector3 p = sd.position + new Vector3(8.5f, 0f, 4.5f);
+            Vector3 p = dawnSpawn.position + new Vector3(8.5f, 0f, 4.5f);
             p.y = GroundPlane.GroundY;
             TrainingDummy.EnsureNamed(_npcs, "TrainingDummy_Dawn", p);
         }
-        if (sk != null)
+        if (duskSpawn != null)
         {
-            Vector3 p2 = sk.position + new Vector3(8.5f, 0f, 4.5f);
+            Vector3 p2 = duskSpawn.position + new Vector3(8.5f, 0f, 4.5f);
             p2.y = GroundPlane.GroundY;
             TrainingDummy.EnsureNamed(_npcs, "TrainingDummy_Dusk", p2);
         }
         EnsureTownNpcsCombat();
         // Legacy single hub dummy when no faction spawns exist yet.
-        if (sd == null && sk == null && _npcs.GetComponentInChildren<TrainingDummy>() == null)
+        if (dawnSpawn == null && duskSpawn == null && _npcs.GetComponentInChildren<TrainingDummy>() == null)
             TrainingDummy.EnsureNamed(_npcs, "TrainingDummy", new Vector3(8.5f, GroundPlane.GroundY, -2.5f));
     }
 
