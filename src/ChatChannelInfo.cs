@@ -47,9 +47,8 @@ public static class ChatChannelInfo
 
     public static float SpatialRange(ChatChannel ch)
     {
-        // Same values as PlayerChat.SayRange and YellRange; change both together. 0 means not
-        // spatial.
-        return ch == ChatChannel.Say ? 25f : ch == ChatChannel.Yell ? 80f : 0f;
+        // 0 means not spatial.
+        return ch == ChatChannel.Say ? PlayerChat.SayRange : ch == ChatChannel.Yell ? PlayerChat.YellRange : 0f;
     }
 
     /// <summary>Slash commands accepted when typing in the message box.</summary>
