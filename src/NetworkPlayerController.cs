@@ -81,8 +81,8 @@ public class NetworkPlayerController : NetworkBehaviour
             return;
 
         message = message.Trim();
-        if (message.Length > 180)
-            message = message.Substring(0, 180);
+        if (message.Length > PlayerChat.MaxMessageLength)
+            message = message.Substring(0, PlayerChat.MaxMessageLength);
 
         PlayerChat.SetLastChannel(channel);
         ServerSendChat(channel, message);
