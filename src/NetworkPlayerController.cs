@@ -446,16 +446,16 @@ public class NetworkPlayerController : NetworkBehaviour
         }
 
         Vector3 flag = (challenger.transform.position + transform.position) * 0.5f;
-        float countdownEnd = NetTime + 3f;
+        float countdownEnd = NetTime + PlayerDuel.CountdownSeconds;
 
         BeginDuelSide(challenger, Owner.ClientId, flag, countdownEnd);
         BeginDuelSide(this, challengerClientId, flag, countdownEnd);
         challenger.TargetSystemMessage(
             challenger.Owner,
-            string.Format("Duel vs {0} — start in {1:0}s!", DisplayName, 3f));
+            string.Format("Duel vs {0} — start in {1:0}s!", DisplayName, PlayerDuel.CountdownSeconds));
         TargetSystemMessage(
             Owner,
-            string.Format("Duel vs {0} — start in {1:0}s!", challenger.DisplayName, 3f));
+            string.Format("Duel vs {0} — start in {1:0}s!", challenger.DisplayName, PlayerDuel.CountdownSeconds));
     }
 
     private static void BeginDuelSide(
@@ -532,7 +532,7 @@ public class NetworkPlayerController : NetworkBehaviour
         Vector3 flag = new Vector3(p._duelFlagX.Value, 0f, p._duelFlagZ.Value);
         float d = Vector3.Distance(pos, flag);
 
-        if (d <= 50f)
+        if (d <= PlayerDuel.MaxRangeFromFlag)
         {
             p._duelOobSince = -1f;
             if (p._duelForfeitDeadline.Value > 0f)
@@ -543,11 +543,11 @@ public class NetworkPlayerController : NetworkBehaviour
         if (p._duelOobSince < 0f)
             p._duelOobSince = Time.time;
 
-        if (Time.time - p._duelOobSince < 5f)
+        if (Time.time - p._duelOobSince < PlayerDuel.OutOfBoundsGraceSeconds)
             return;
 
         if (p._duelForfeitDeadline.Value <= 0f)
-            p._duelForfeitDeadline.Value = NetTime + 10f;
+            p._duelForfeitDeadline.Value = NetTime + PlayerDuel.OutOfBoundsForfeitSeconds;
 
         if (NetTime >= p._duelForfeitDeadline.Value)
             p.EndDuelServer("out of bounds");
