@@ -29,8 +29,7 @@ public class NetworkMeleeAuthority : NetworkBehaviour
         if (no == null)
             return;
         float r = range > 0f ? range : defaultMeleeRange;
-        // LocalTick is cast through int, so values above int.MaxValue wrap.
-        uint clientTick = (uint)(TimeManager != null ? (int)TimeManager.LocalTick : 0);
+        uint clientTick = TimeManager != null ? TimeManager.LocalTick : 0;
         ServerValidateMeleeHit(no.ObjectId, r, clientTick);
     }
 
