@@ -93,9 +93,9 @@ public class HubWaitForNetPlayer : MonoBehaviour
     {
         var session = GameSession.Ensure();
         bool dusk = session.Faction == FactionId.Dusk;
-        string kroon = dusk ? "Dusk Hold (oost)" : "Dawn Keep (west)";
+        string hubName = dusk ? "Dusk Hold (oost)" : "Dawn Keep (west)";
         var pos = p.transform.position;
-        PlayerChat.AddLocalSystem($"Je bent in {kroon} · spawn ({pos.x:0}, {pos.z:0}).");
+        PlayerChat.AddLocalSystem($"Je bent in {hubName} · spawn ({pos.x:0}, {pos.z:0}).");
     }
 
     /// <summary>
