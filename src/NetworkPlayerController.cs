@@ -602,9 +602,9 @@ public class NetworkPlayerController : NetworkBehaviour
 
         if (Owner != null)
             TargetSystemMessage(Owner, "Duel beëindigd (" + reason + ").");
-        Health h0 = GetComponent<Health>();
-        if (h0 != null)
-            h0.ResurrectFull();
+        Health ownHealth = GetComponent<Health>();
+        if (ownHealth != null)
+            ownHealth.ResurrectFull();
 
         ObserversClearDuelFlag();
     }
