@@ -211,7 +211,7 @@ public class EnemyAI : MonoBehaviour
         _nextRetargetTime = Time.time + retargetInterval;
         TeamMember meMember = GetComponent<TeamMember>();
         // Targets the team opposite its own; without a TeamMember it hunts the Ally team.
-        TeamId myTeam = meMember != null
+        TeamId targetTeam = meMember != null
             ? (meMember.team == TeamId.Enemy ? TeamId.Ally : TeamId.Enemy)
             : TeamId.Ally;
 
@@ -221,7 +221,7 @@ public class EnemyAI : MonoBehaviour
         var members = Object.FindObjectsByType<TeamMember>(FindObjectsSortMode.None);
         foreach (var tm in members)
         {
-            if (tm.team != myTeam) continue;
+            if (tm.team != targetTeam) continue;
             Health h = tm.GetComponent<Health>();
             if (h == null || h.IsDead) continue;
 
