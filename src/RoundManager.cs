@@ -97,7 +97,7 @@ public class RoundManager : MonoBehaviour
         {
             oldElo = slot.elo;
             // Rating is always computed against an opponent rating of 0.
-            newElo = EloRating.ApplyResult(slot.elo, opponentRating: 0, won);
+            newElo = EloRating.ApplyResult(slot.elo, EloRating.AiOpponentRating, won);
             slot.elo = newElo;
             CharacterRoster.UpdateSlot(slot);
         }
