@@ -66,8 +66,8 @@ public class RoundManager : MonoBehaviour
             if (member == null)
                 continue;
 
-            bool faction = enemies ? member.IsEnemy : member.IsAlly;
-            if (!faction)
+            bool onSide = enemies ? member.IsEnemy : member.IsAlly;
+            if (!onSide)
                 continue;
 
             Health health = member.GetComponent<Health>();
