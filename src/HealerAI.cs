@@ -533,7 +533,7 @@ public class HealerAI : MonoBehaviour
         Vector3 p = Camera.main.WorldToScreenPoint(transform.position + Vector3.up * 2.4f);
         // Points behind or almost on the camera plane are not drawn.
         if (p.z < 0.1f) return;
-        float s = p.x;
+        float sx = p.x;
         // GUI coordinates run from the top, so the screen y is flipped.
         float sy = Screen.height - p.y;
 
@@ -547,7 +547,7 @@ public class HealerAI : MonoBehaviour
                 fontStyle = FontStyle.Bold
             };
             lockS.normal.textColor = new Color(0.7f, 0.4f, 1f);
-            GUI.Label(new Rect(s - 50f, sy - 38f, 100f, 18f), $"SILENCED {sl.TimeLeft(SpellSchool.Holy):0.0}s", lockS);
+            GUI.Label(new Rect(sx - 50f, sy - 38f, 100f, 18f), $"SILENCED {sl.TimeLeft(SpellSchool.Holy):0.0}s", lockS);
         }
 
         if (_cc != null && (_cc.IsPolymorphed || _cc.IsStunned))
@@ -559,7 +559,7 @@ public class HealerAI : MonoBehaviour
                 fontStyle = FontStyle.Bold
             };
             ccS.normal.textColor = new Color(1f, 0.85f, 0.4f);
-            GUI.Label(new Rect(s - 50f, sy - 54f, 100f, 18f),
+            GUI.Label(new Rect(sx - 50f, sy - 54f, 100f, 18f),
                 _cc.IsPolymorphed ? $"SHEEP {_cc.PolyTimeLeft:0.0}s" : $"STUNNED {_cc.StunTimeLeft:0.0}s", ccS);
         }
 
@@ -570,7 +570,7 @@ public class HealerAI : MonoBehaviour
         float prog = 1f - Mathf.Clamp01((_castEndTime - Time.time) / Mathf.Max(0.01f, castTime));
         float w = 78f;
         float h = 8f;
-        float x = s - w * 0.5f;
+        float x = sx - w * 0.5f;
 
         GUI.color = new Color(0f, 0f, 0f, 0.75f);
         GUI.DrawTexture(new Rect(x - 1f, sy - 1f, w + 2f, h + 2f), GuiUtil.White);
