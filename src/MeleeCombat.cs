@@ -459,7 +459,7 @@ public class MeleeCombat : MonoBehaviour
         float dist = Vector3.Distance(transform.position, target.transform.position);
         // The 0.25 margin tolerates small position drift at the range edge; TryMeleeTarget uses
         // the same slack.
-        if (dist > chargeRange + 0.25f)
+        if (dist > chargeRange + CombatRanges.MeleeSlop)
         {
             ShowHint("Out of range.");
             return;
@@ -689,7 +689,7 @@ public class MeleeCombat : MonoBehaviour
         }
 
         // Range is measured between pivots in 3D, so height differences count.
-        if (Vector3.Distance(transform.position, target.transform.position) > range + 0.25f)
+        if (Vector3.Distance(transform.position, target.transform.position) > range + CombatRanges.MeleeSlop)
         {
             ShowHint("Out of range.");
             return false;
