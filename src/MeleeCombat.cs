@@ -323,7 +323,7 @@ public class MeleeCombat : MonoBehaviour
 
         // Target checks run before spending, so a missing, out-of-range or hidden target costs
         // nothing.
-        if (!TryMeleeTarget(strikeRange, out Health target) || !SpendMana(strikeManaCost))
+        if (!TryMeleeTarget(strikeRange, out Health target) || !SpendWarpath(strikeManaCost))
         {
             return;
         }
@@ -345,7 +345,7 @@ public class MeleeCombat : MonoBehaviour
             return;
         }
 
-        if (!TryMeleeTarget(slamRange, out Health target) || !SpendMana(slamManaCost))
+        if (!TryMeleeTarget(slamRange, out Health target) || !SpendWarpath(slamManaCost))
         {
             return;
         }
@@ -365,7 +365,7 @@ public class MeleeCombat : MonoBehaviour
         }
 
         // Whirlwind needs no target; the resource is spent even when nothing is in radius.
-        if (!SpendMana(whirlManaCost))
+        if (!SpendWarpath(whirlManaCost))
         {
             return;
         }
@@ -409,7 +409,7 @@ public class MeleeCombat : MonoBehaviour
             return;
         }
 
-        if (!TryMeleeTarget(hamstringRange, out Health target) || !SpendMana(hamstringManaCost))
+        if (!TryMeleeTarget(hamstringRange, out Health target) || !SpendWarpath(hamstringManaCost))
         {
             return;
         }
@@ -477,7 +477,7 @@ public class MeleeCombat : MonoBehaviour
             return;
         }
 
-        if (!SpendMana(chargeManaCost))
+        if (!SpendWarpath(chargeManaCost))
         {
             return;
         }
@@ -592,7 +592,7 @@ public class MeleeCombat : MonoBehaviour
             return;
         }
 
-        if (!SpendMana(kickManaCost))
+        if (!SpendWarpath(kickManaCost))
         {
             return;
         }
@@ -636,7 +636,7 @@ public class MeleeCombat : MonoBehaviour
             return;
         }
 
-        if (!TryMeleeTarget(stunRange, out Health target) || !SpendMana(stunManaCost))
+        if (!TryMeleeTarget(stunRange, out Health target) || !SpendWarpath(stunManaCost))
         {
             return;
         }
@@ -704,7 +704,7 @@ public class MeleeCombat : MonoBehaviour
         return true;
     }
 
-    private bool SpendMana(float cost)
+    private bool SpendWarpath(float cost)
     {
         // Free abilities skip the resource lookup entirely.
         if (cost <= 0f)
