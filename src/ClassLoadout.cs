@@ -205,7 +205,7 @@ public class ClassLoadout : MonoBehaviour
             }
 
             warpath.enabled = true;
-            warpath.Configure(100f, true);
+            warpath.Configure(WarpathResource.DefaultMax, true);
             if (mana != null)
             {
                 mana.enabled = false;
