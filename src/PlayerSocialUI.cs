@@ -153,7 +153,7 @@ public class PlayerSocialUI : MonoBehaviour
 
         // Party invite (Y / N) when nothing else is capturing: neither this chat nor a focused
         // canvas chat.
-        bool typing = _chatOpen || ((Object)HudController.Instance != null && HudController.Instance.ChatFocused);
+        bool typing = _chatOpen || (HudController.Instance != null && HudController.Instance.ChatFocused);
         if (PlayerParty.PendingInviteFromClientId >= 0 && !typing)
         {
             if (kb.yKey.wasPressedThisFrame) _self?.AcceptInvite();
@@ -185,7 +185,7 @@ public class PlayerSocialUI : MonoBehaviour
         BlocksWorldInput = _menuOpen || _inspectOpen;
 
         // A focused canvas chat also blocks world input, even though this IMGUI chat is closed.
-        if ((Object)HudController.Instance != null && HudController.Instance.ChatFocused)
+        if (HudController.Instance != null && HudController.Instance.ChatFocused)
             BlocksWorldInput = true;
 
         if (kb.enterKey.wasPressedThisFrame || kb.numpadEnterKey.wasPressedThisFrame)
