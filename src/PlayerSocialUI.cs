@@ -418,7 +418,7 @@ public class PlayerSocialUI : MonoBehaviour
         GuiUtil.LabelOutlined(
             new Rect(12f, Screen.height - ChatHeight - 28f, ChatWidth, 20f),
             "Chat [" + label + "] — Enter · /s /y /1 /p",
-            VisibleLines, TextAnchor.MiddleLeft,
+            12, TextAnchor.MiddleLeft,
             new Color(0.75f, 0.8f, 0.9f), Color.black);
     }
 
@@ -452,7 +452,7 @@ public class PlayerSocialUI : MonoBehaviour
             }
             var st = new GUIStyle(GUI.skin.label)
             {
-                fontSize = VisibleLines,
+                fontSize = 12,
                 wordWrap = true,
                 alignment = TextAnchor.UpperLeft
             };
@@ -501,9 +501,8 @@ public class PlayerSocialUI : MonoBehaviour
     {
         if (PlayerParty.PendingInviteFromClientId < 0) return;
 
-        // The x offset uses ChatHeight (180), half of the 360-pixel width, so the popup is centred
-        // horizontally.
-        var panel = new Rect(Screen.width * 0.5f - ChatHeight, 80f, 360f, 90f);
+        // The x offset is 180, half of the 360-pixel width, so the popup is centred horizontally.
+        var panel = new Rect(Screen.width * 0.5f - 180f, 80f, 360f, 90f);
         GuiUtil.DrawRect(panel, new Color(0.05f, 0.08f, 0.14f, 0.95f));
         GuiUtil.LabelOutlined(
             new Rect(panel.x, panel.y + 8f, panel.width, 28f),
@@ -521,7 +520,7 @@ public class PlayerSocialUI : MonoBehaviour
         if (PlayerDuel.PendingDuelFromClientId < 0) return;
         if (PlayerParty.PendingInviteFromClientId >= 0) return; // party wins visually
 
-        var panel = new Rect(Screen.width * 0.5f - ChatHeight, 80f, 360f, 90f);
+        var panel = new Rect(Screen.width * 0.5f - 180f, 80f, 360f, 90f);
         GuiUtil.DrawRect(panel, new Color(0.14f, 0.06f, 0.05f, 0.95f));
         GuiUtil.LabelOutlined(
             new Rect(panel.x, panel.y + 8f, panel.width, 28f),
