@@ -18,7 +18,7 @@ public static class StatusUi
         if (unit == null) return;
         float x = area.x, y = area.y;
         float h = compact ? 14f : 16f;
-        float gap = compact ? 4f : 4f;
+        float gap = 4f;
 
         var cc    = unit.GetComponent<CrowdControl>();
         var dr    = unit.GetComponent<DiminishingReturns>();
