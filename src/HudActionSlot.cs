@@ -38,13 +38,13 @@ public class HudActionSlot : MonoBehaviour, IPointerClickHandler, IDropHandler,
         _icon = HudUi.Image(rt, "Icon", Color.white);
         _icon.preserveAspect = true;
         _tint = HudUi.Image(rt, "Tint", Color.clear);
-        _gcd  = HudUi.Image(rt, "Gcd", new Color(t.gcdOverlay.r, t.gcdOverlay.g, t.gcdOverlay.b, t.gcdOverlay.a));
+        _gcd  = HudUi.Image(rt, "Gcd", t.gcdOverlay);
         _gcd.type = Image.Type.Filled;
         _gcd.fillMethod = Image.FillMethod.Radial360;
         _gcd.fillOrigin = (int)Image.Origin360.Top;
         _gcd.fillClockwise = false;
         _gcd.fillAmount = 0f;
-        _cd = HudUi.Image(rt, "Cd", new Color(t.cdOverlay.r, t.cdOverlay.g, t.cdOverlay.b, t.cdOverlay.a));
+        _cd = HudUi.Image(rt, "Cd", t.cdOverlay);
         _cd.type = Image.Type.Filled;
         _cd.fillMethod = Image.FillMethod.Radial360;
         _cd.fillOrigin = (int)Image.Origin360.Top;
