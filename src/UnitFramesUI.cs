@@ -504,7 +504,7 @@ public class UnitFramesUI : MonoBehaviour
         }
 
         TeamMember[] all = FindObjectsByType<TeamMember>(FindObjectsSortMode.None);
-        float yet = _enemyListPos.y + 24f;
+        float rowY = _enemyListPos.y + 24f;
 
         foreach (TeamMember tm in all)
         {
@@ -522,14 +522,14 @@ public class UnitFramesUI : MonoBehaviour
             else if (tm.role == ClassRole.Dps)
                 title += " — DPS";
 
-            Rect rect = new Rect(_enemyListPos.x, yet, enemySize.x, enemySize.y);
+            Rect rect = new Rect(_enemyListPos.x, rowY, enemySize.x, enemySize.y);
             bool isTarget = selected == hp;
             Color accent = tm.role == ClassRole.Healer
                 ? new Color(0.75f, 0.35f, 0.55f)
                 : new Color(0.75f, 0.2f, 0.15f);
 
             DrawUnitFrame(rect, title, hp, tm.GetComponent<ManaResource>(), accent, isTarget, hp);
-            yet += enemySize.y + 6f;
+            rowY += enemySize.y + 6f;
         }
     }
 }
