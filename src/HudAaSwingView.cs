@@ -75,10 +75,10 @@ public class HudAaSwingView : MonoBehaviour
                 AutoAttack.Mode.Melee => "Attack",
                 _                     => "AA OFF"
             };
-            string abilityName = w != null ? w.displayName : "";
-            _label.text = string.IsNullOrEmpty(abilityName)
+            string weaponName = w != null ? w.displayName : "";
+            _label.text = string.IsNullOrEmpty(weaponName)
                 ? modeLabel
-                : $"{abilityName} — {modeLabel}";
+                : $"{weaponName} — {modeLabel}";
         }
     }
 
