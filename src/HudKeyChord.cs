@@ -176,11 +176,11 @@ public struct HudKeyChord
         if (kb != null)
         {
             // Returns the first key in allKeys order if several are pressed together.
-            foreach (var ctrl in kb.allKeys)
+            foreach (var keyControl in kb.allKeys)
             {
-                if (ctrl == null) continue;
-                if (!ctrl.wasPressedThisFrame) continue;
-                Key k = ctrl.keyCode;
+                if (keyControl == null) continue;
+                if (!keyControl.wasPressedThisFrame) continue;
+                Key k = keyControl.keyCode;
                 // ignore pure modifiers
                 if (k == Key.LeftShift || k == Key.RightShift ||
                     k == Key.LeftCtrl || k == Key.RightCtrl ||
